@@ -1,0 +1,44 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace RG.ControlIO.CommonClasses
+{
+    /// <summary>
+    /// Collection that also raises CollectionChanged (Replace) when any item raises
+    /// PropertyChanged.
+    /// </summary>
+    public sealed class ItemChangeObservableCollection<T> : ObservableCollection<T> where T : INotifyPropertyChanged
+    {
+        public ItemChangeObservableCollection()
+        {
+            // Subscribing to itself keeps item handlers in step with adds and removes.
+            this.CollectionChanged += FullObservableCollectionCollectionChanged;
+        }
+
+
+        private void FullObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.NewItems != null)            
+                foreach (INotifyPropertyChanged item in e.NewItems)
+                {
+                    item.PropertyChanged += this.ItemPropertyChanged;
+                }
+            // Removed items are unhooked so they stop raising events into this collection.
+            if (e.OldItems != null)
+                foreach (INotifyPropertyChanged item in e.OldItems)
+                {
+                    item.PropertyChanged -= this.ItemPropertyChanged;
+                }
+
+        }
+
+        private void ItemPropertyChanged (object sender, PropertyChangedEventArgs e)
+        {
+            // The old and new item are the same object; the Replace action only tells listeners to
+            // refresh that index.
+            NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender, sender, this.IndexOf((T)sender));
+            OnCollectionChanged(a); 
+        }
+    }
+}
