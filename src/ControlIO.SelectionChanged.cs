@@ -39,7 +39,7 @@ namespace RG.ControlIO
             links.UnionWith(myDiagram.SelectedParts.OfType<Northwoods.GoXam.Link>());
             foreach (var item in myDiagram.SelectedParts.OfType<Northwoods.GoXam.Node>()) {
                 links.UnionWith(item.LinksConnected);
-                (item.Data as BaseNodeData).ExitNode(clearMemoryOfDependentLinks: false);
+                (item.Data as BaseNodeData).ExitNode(false);
             }
             foreach (var link in links) {
                 BaseLinkData data = link.Data as BaseLinkData;

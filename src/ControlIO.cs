@@ -279,7 +279,7 @@ namespace RG.ControlIO {
                 // Remove all plugins that are not found in the diagram.
                 for(int i = GlobalVariables.pluginsNodes.Count - 1; i >= 0; i--) {
                     if(!diagramNodes.Contains(GlobalVariables.pluginsNodes[i])) {
-                        GlobalVariables.pluginsNodes[i].ExitNode(clearMemoryOfDependentLinks: false);
+                        GlobalVariables.pluginsNodes[i].ExitNode(false);
                     }
                 }
 

@@ -814,7 +814,7 @@ namespace RG.ControlIO {
                     autoRunMem.Value = false;
                     MemoryMap.Instance.Update();
                 }
-                this.WriteLoggerInfo(string.Format(Properties.Resources.BtPlayCommand_Execute2));
+                this.WriteLoggerInfo(string.Format(Properties.Resources.BtPlayCommand_Execute2, GlobalVariables.pluginsNodes.Count));
 
             } else {
                 globalBindingProperties.MainStatus = MainState.Running;
@@ -843,7 +843,7 @@ namespace RG.ControlIO {
                     MemoryMap.Instance.Update();
                 }
             } else {
-                this.WriteLoggerInfo(string.Format(Properties.Resources.BtPauseCommand_Execute2));
+                this.WriteLoggerInfo(string.Format(Properties.Resources.BtPauseCommand_Execute2, GlobalVariables.pluginsNodes.Count));
                 this.globalBindingProperties.IsDebugging = false;
                 if(fromOutside == false && this.globalBindingProperties.IsSyncFactory == true) {
                     autoPauseMem.Value = false;

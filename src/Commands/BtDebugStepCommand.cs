@@ -34,7 +34,7 @@ namespace RG.ControlIO.Commands
         /// </summary>
         public void Execute(object parameter)
         {
-            ControlIO.Instance.DoStep();
+            ControlIO.Instance.DoStep(false);
         }
     }
 }

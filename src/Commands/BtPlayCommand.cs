@@ -27,7 +27,7 @@ namespace RG.ControlIO.Commands
         {
             // Play toggles rather than only starts, so pressing it while running switches the
             // running mode back.
-            ControlIO.Instance.ToggleRunningMode();
+            ControlIO.Instance.ToggleRunningMode(false);
         }
 
 

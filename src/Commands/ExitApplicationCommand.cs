@@ -4,6 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Windows;
+using static RG.ControlIO.ControlIO;
 using WPFCustomMessageBox;
 
 namespace RG.ControlIO.Commands
@@ -31,10 +32,10 @@ namespace RG.ControlIO.Commands
         {
             ControlIO _receiver = ControlIO.Instance;
             // A close already under way keeps its Closing state; any other entry is marked as
-            // Quitting.
+            // Exit.
             if (_receiver.exitEvent != ExitEvents.Closing)
             {
-                _receiver.exitEvent = ExitEvents.Quitting;
+                _receiver.exitEvent = ExitEvents.Exit;
             }
             // Set before the prompt. Cancel turns it back off and resets exitEvent to None.
             _receiver.enableExitingApp = true;

@@ -27,7 +27,7 @@ namespace RG.ControlIO.Commands
 
             // Reset is handed entirely to the shared instance. The parameter is ignored and the
             // command is always enabled.
-            ControlIO.Instance.DoReset();
+            ControlIO.Instance.DoReset(false);
         }
 
     }

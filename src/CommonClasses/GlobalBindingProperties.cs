@@ -2,7 +2,6 @@ using RG.ControlIO.UserControls;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using RG.ControlIO.Managers;
 
 namespace RG.ControlIO.CommonClasses
 {

@@ -1,4 +1,3 @@
-using RG.ControlIO.ViewModels;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -47,7 +47,7 @@ namespace RG.ControlIO.Global
         /// <summary>
         /// The application title
         /// </summary>
-        public static string ApplicationTitle;
+        public static string ApplicationTitle = CommonClasses.GlobalConstants.Product + " " + CommonClasses.GlobalConstants.ProductVersion;
 
         #endregion
 

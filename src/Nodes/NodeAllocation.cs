@@ -39,57 +39,57 @@ namespace RG.ControlIO.Nodes
             switch (id)
             {
                 case "InputBit":
-                    var InputBit = new InputBit(_receiver);
+                    var InputBit = new InputBit(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(InputBit);
                     return InputBit;
 
                 case "InputInt":
-                    var InputInt = new InputInt(_receiver);
+                    var InputInt = new InputInt(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(InputInt);
                     return InputInt;
 
                 case "InputFloat":
-                    var InputFloat = new InputFloat(_receiver);
+                    var InputFloat = new InputFloat(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(InputFloat);
                     return InputFloat;
 
                 case "OutputBit":
-                    var OutputBit = new OutputBit(_receiver);
+                    var OutputBit = new OutputBit(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(OutputBit);
                     return OutputBit;
 
                 case "OutputInt":
-                    var OutputInt = new OutputInt(_receiver);
+                    var OutputInt = new OutputInt(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(OutputInt);
                     return OutputInt;
 
                 case "OutputFloat":
-                    var OutputFloat = new OutputFloat(_receiver);
+                    var OutputFloat = new OutputFloat(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(OutputFloat);
                     return OutputFloat;
 
                 case "InternalMemoryBit":
-                    var MemoryBit = new InternalMemoryBit(_receiver);
+                    var MemoryBit = new InternalMemoryBit(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(MemoryBit);
                     return MemoryBit;
 
                 case "InternalMemoryInt":
-                    var MemoryInt = new InternalMemoryInt(_receiver);
+                    var MemoryInt = new InternalMemoryInt(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(MemoryInt);
                     return MemoryInt;
 
                 case "InternalMemoryFloat":
-                    var MemoryFloat = new InternalMemoryFloat(_receiver);
+                    var MemoryFloat = new InternalMemoryFloat(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(MemoryFloat);
                     return MemoryFloat;
 
                 case "InternalMemoryDateTime":
-                    var MemoryDateTime = new InternalMemoryDateTime(_receiver);
+                    var MemoryDateTime = new InternalMemoryDateTime(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(MemoryDateTime);
                     return MemoryDateTime;
 
                 case "InternalMemoryTimeSpan":
-                    var MemoryTimeSpan = new InternalMemoryTimeSpan(_receiver);
+                    var MemoryTimeSpan = new InternalMemoryTimeSpan(_receiver, null);
                     GlobalVariables.memoryMapNodes.Add(MemoryTimeSpan);
                     return MemoryTimeSpan;
 
@@ -154,12 +154,12 @@ namespace RG.ControlIO.Nodes
             switch (id)
             {
                 case "InternalCustomNode":
-                    var CustomNode = new InternalCustomNode(_receiver);
+                    var CustomNode = new InternalCustomNode(_receiver, null, null);
                     GlobalVariables.pluginsNodes.Add(CustomNode);
                     return CustomNode;
 
                 case "InternalCustomNodeAsync":
-                    var customNodeAsync = new InternalCustomNodeAsync(_receiver);
+                    var customNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
                     GlobalVariables.pluginsNodes.Add(customNodeAsync);
                     return customNodeAsync;
 
@@ -258,7 +258,7 @@ namespace RG.ControlIO.Nodes
                         // The DA client is replaced with an async node whatever type the caller
                         // passed in. Because the parameter is ref, the caller registers and
                         // returns this new object, not the one it created.
-                        node = new InternalCustomNodeAsync(_receiver);
+                        node = new InternalCustomNodeAsync(_receiver, null, null);
                         break;
                     case "CLIENTUA":
                         // Clearing the node also makes both type checks below fail, so no
@@ -320,14 +320,14 @@ namespace RG.ControlIO.Nodes
             switch (id)
             {
                 case "InternalCustomNode":
-                    BaseNodeData CustomNode = new InternalCustomNode(_receiver);
+                    BaseNodeData CustomNode = new InternalCustomNode(_receiver, null, null);
                     FixPluginNodes(xe, ref CustomNode);
 
                     GlobalVariables.pluginsNodes.Add(CustomNode);
                     return CustomNode;
 
                 case "InternalCustomNodeAsync":
-                    BaseNodeData CustomNodeAsync = new InternalCustomNodeAsync(_receiver);
+                    BaseNodeData CustomNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
                     FixPluginNodes(xe, ref CustomNodeAsync);
 
                     GlobalVariables.pluginsNodes.Add(CustomNodeAsync);

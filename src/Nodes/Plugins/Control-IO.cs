@@ -12,8 +12,6 @@ using RG.ControlIO.Properties;
 using RG.ControlIO.Global;
 using RG.ControlIO.CommonClasses;
 
-using RG.ControlIO.Debug;
-using RG.ControlIO.BlocksDiagram;
 using Xceed.Wpf.Toolkit;
 
 namespace RG.ControlIO.Nodes.Plugins

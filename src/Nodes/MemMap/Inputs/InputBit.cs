@@ -54,9 +54,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     {
                         if (Utils.IsUniqueMemMapNode(_receiver, this))
                         {
-                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.In, NodeType, _Address))
+                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address))
                             {
-                                Memory = MemoryMap.Instance.GetBit(oldValue, MemoryType.In);
+                                Memory = MemoryMap.Instance.GetBit(oldValue, MemoryType.Input);
                                 Memory.Value = defaultPortValueBool;
                                 Memory.Name = null;
                             }
@@ -65,11 +65,11 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     //Connect to new Memory
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetBit(MemoryType.In);
+                        Memory = MemoryMap.Instance.GetBit(MemoryType.Input);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.In);
+                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.Input);
                     }
                     _Address = Memory.Address;
                     NodeDescription = Memory.Name;
@@ -77,7 +77,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     // type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.In, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
                     }
                     RaisePropertyChanged("Address", oldValue, value);
                 }
@@ -108,7 +108,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             }
 
             //Important: Update node description.
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.In);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Input);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -152,8 +152,8 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             // Only the last node on this address clears its name and reservation.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
-                var memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.In);
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.In, NodeType, _Address))
+                var memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.Input);
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address))
                 {
                     memoryBit.PropertyChanged -= Memory_PropertyChanged;
                     memoryBit.Name = null;
@@ -184,12 +184,12 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             Address = Convert.ToInt32(XHelper.Read("MemMapAddress", e, ""));
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.In);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Input);
             // An existing name in memory wins over the saved description.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.In, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
             }
             else
             {

@@ -3,19 +3,17 @@ using log4net;
 using System;
 using System.ComponentModel;
 using System.Xml.Linq;
-using GraphLinksViewTestWPF;
 using Northwoods.GoXam.Model;
 using ControlIO.Engine;
 using RG.ControlIO.Converters;
 using RG.ControlIO.Nodes.Plugins;
-using POST = RG.ControlIO.Nodes.Plugins.InternalSocketDefinitions;
 using System.Windows;
 using RG.ControlIO.CommonClasses;
 
 namespace RG.ControlIO.Nodes.MemMap.Inputs
 {
     /// <summary>
-    /// Input node that exposes one float slot of the shared memory map (output area) as an output
+    /// Input node that exposes one float slot of the shared memory map (input area) as an output
     /// socket; ReadDouble returns the slot's current value.
     /// </summary>
     public class InputFloat : BaseNodeData, IMemoryMap
@@ -70,10 +68,10 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                         // shared address keeps its value and name.
                         if (Utils.IsUniqueMemMapNode(this._receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address))
                             {
                                 // reset the old Memory property to its default value               
-                                Memory = MemoryMap.Instance.GetFloat(oldValue, MemoryType.output);
+                                Memory = MemoryMap.Instance.GetFloat(oldValue, MemoryType.Input);
                                 // Resetting the value and clearing the name releases the slot for
                                 // other nodes.
                                 Memory.Value = defaultPortValueFloat;
@@ -87,11 +85,11 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     {
                         // No address was given, so the memory map hands out a temporary slot and
                         // its real address is read back below.
-                        Memory = MemoryMap.Instance.GetFloat(MemoryType.output);
+                        Memory = MemoryMap.Instance.GetFloat(MemoryType.Input);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.output);
+                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.Input);
                     }
                     // The stored address is the one the memory map returned, not the requested
                     // value, so -1 becomes the address of the temporary slot.
@@ -103,7 +101,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     // for its node type.
                     if (NodeDescription == string.Empty) // if it is a connection to a non-initialised memory reserved for the controlIO itself
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
                     }
 
                     // raise PropertyChangeEvent
@@ -139,7 +137,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
 
             // Memory is fetched again from the final address and watched, so later renames of the
             // slot update the description.
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.output);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Input);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -186,11 +184,11 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             {
                 // The slot is looked up by address rather than through Memory, so cleanup works
                 // even if Memory was swapped.
-                var theMemory = MemoryMap.Instance.GetFloat(this._Address, MemoryType.output);
+                var theMemory = MemoryMap.Instance.GetFloat(this._Address, MemoryType.Input);
 
                 // Only a slot this node type reserved loses its name and handler; a user-named
                 // slot keeps its name.
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.output, NodeType, this._Address))
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, this._Address))
                 {
                     theMemory.PropertyChanged -= Memory_PropertyChanged;
                     theMemory.Name = null;
@@ -236,7 +234,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
 
             // Fetched again after the saved description is read, so a blank slot can take that
             // description below.
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.output);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Input);
 
             // The InputFloat node is a writer only node.
             // When MP_NotUsed_s memory is assigned to a node, MP_NotUsed_s.Name is changed from empty to the node description (defined in the constructor)
@@ -246,7 +244,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 // The slot is named after the saved description and reserved, so a reload keeps
                 // the label the user saw.
                 Memory.Name = NodeDescription;  // Before resetting the name to indicate it is being used, we reserved it.
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
             }
             else
             {

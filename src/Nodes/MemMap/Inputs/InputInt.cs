@@ -3,19 +3,17 @@ using log4net;
 using System;
 using System.ComponentModel;
 using System.Xml.Linq;
-using GraphLinksViewTestWPF;
 using Northwoods.GoXam.Model;
 using ControlIO.Engine;
 using RG.ControlIO.Converters;
 using RG.ControlIO.Nodes.Plugins;
-using POST = RG.ControlIO.Nodes.Plugins.InternalSocketDefinitions;
 using System.Windows;
 using RG.ControlIO.CommonClasses;
 
 namespace RG.ControlIO.Nodes.MemMap.Inputs
 {
     /// <summary>
-    /// Input node that exposes one int slot of the shared memory map (output area); it mirrors
+    /// Input node that exposes one int slot of the shared memory map (input area); it mirrors
     /// InputFloat.
     /// </summary>
     public class InputInt : BaseNodeData, IMemoryMap
@@ -70,10 +68,10 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                         // The old slot is reset only when this node is its only user.
                         if (Utils.IsUniqueMemMapNode(this._receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address))
                             {                                
                                 // reset the old Memory property to its default value               
-                                Memory = MemoryMap.Instance.GetInt(oldValue, MemoryType.output);
+                                Memory = MemoryMap.Instance.GetInt(oldValue, MemoryType.Input);
                                 // Resetting the value and clearing the name frees the slot.
                                 Memory.Value = defaultPortValueInt;
                                 Memory.Name = null;
@@ -85,11 +83,11 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     if(value == -1)  // return temporary memory
                     {
                         // Requesting -1 gets a temporary slot; its real address is stored below.
-                        Memory = MemoryMap.Instance.GetInt(MemoryType.output);
+                        Memory = MemoryMap.Instance.GetInt(MemoryType.Input);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.output);
+                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.Input);
                     }
                     // The stored address comes from the memory map, so -1 is replaced by the
                     // temporary slot's address.
@@ -100,7 +98,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     // An empty name means an unclaimed slot, which this node type then reserves.
                     if (NodeDescription == string.Empty) // if it is a connection to a non-initialised memory reserved for the controlIO itself
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
                     }
 
                     // raise PropertyChangeEvent
@@ -135,7 +133,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
 
             // Memory is fetched again and watched so that renames of the slot update the
             // description.
-            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.output);
+            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Input);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -178,9 +176,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             // The InputInt node is only writing to the Memory not reading. 
             if(Utils.IsUniqueMemMapNode(this._receiver, this))
             {
-                var theMemory = MemoryMap.Instance.GetInt(this._Address, MemoryType.output);
+                var theMemory = MemoryMap.Instance.GetInt(this._Address, MemoryType.Input);
                 // Only slots reserved by this node type lose their name and handler.
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.output, NodeType, this._Address))
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, this._Address))
                 {
                     theMemory.PropertyChanged -= Memory_PropertyChanged;
                     theMemory.Name = null;
@@ -231,7 +229,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             NodeDescription = XHelper.Read("NodeDescription", e);
 
 
-            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.output);
+            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Input);
             // The InputInt node is a writer only node.
             // When MP_NotUsed_s memory is assigned to a node, MP_NotUsed_s.Name is changed from empty to the node description (defined in the constructor)
             // If # { Memory.Name == string.empty } then { Memory.Name is the node description --> then we need to reserved it before reseting it  }:
@@ -240,7 +238,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 // A blank slot takes the saved description and is reserved, so the label survives
                 // a reload.
                 Memory.Name = NodeDescription;  // Before resetting the name to indicate it is being used, we reserved it.
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.output, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
             }
             else
             {

@@ -72,10 +72,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         // would lose its value and name.
                         if (Utils.IsUniqueMemMapNode<InternalMemoryBit>(_receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO((MemoryType)MemoryType.bit, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO((MemoryType)MemoryType.Internal, NodeType, _Address))
                             {
                                 //Reset memory to default value
-                                Memory = MemoryMap.Instance.GetBit(oldVal, MemoryType.bit);
+                                Memory = MemoryMap.Instance.GetBit(oldVal, MemoryType.Internal);
                                 Memory.Value = defaultPortValueBool;
                                 Memory.Name = null;
                             }
@@ -86,11 +86,11 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // address.
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetBit(MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetBit(MemoryType.Internal);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.Internal);
                     }
 
                     // Stores the address the map handed back, so -1 is replaced by a real address
@@ -101,7 +101,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // this node type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO((MemoryType)MemoryType.bit, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO((MemoryType)MemoryType.Internal, NodeType, _Address);
                     }
 
                     // Raised with the requested value, which is still -1 when the map chose the
@@ -132,7 +132,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             }
 
             // Fetches the cell again by the address the setter settled on.
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Internal);
             // Keeps the node's description in step when the cell is renamed elsewhere.
             Memory.PropertyChanged += Memory_PropertyChanged;
 
@@ -222,7 +222,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 // Looked up by address because the cell held in the Memory property may differ
                 // from the one the handler was attached to.
-                MemoryBit _Memory = MemoryMap.Instance.GetBit(_Address, MemoryType.bit);
+                MemoryBit _Memory = MemoryMap.Instance.GetBit(_Address, MemoryType.Internal);
                 _Memory.PropertyChanged -= Memory_PropertyChanged;
                 // Clearing the name frees the cell for the next node that binds to it.
                 _Memory.Name = null;
@@ -273,13 +273,13 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
 
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Internal);
             // If the cell has no name yet, the saved description names it; otherwise the cell's
             // current name wins.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
             }
             else
             {

@@ -34,7 +34,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             }
 
             // The handler must be attached so that renaming the memory updates NodeDescription.
-            Memory = MemoryMap.Instance.GetDateTime(Address, MemoryType.Binary);
+            Memory = MemoryMap.Instance.GetDateTime(Address, MemoryType.Internal);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -100,9 +100,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // The old cell is reset and its name cleared only if this node is its last
                     // user and the address is reserved. The check uses _Address, which here still
                     // equals oldValue.
-                    if ((oldValue != -1) && Utils.IsUniqueMemMapNode(_receiver, this) && Utils.IsMemoryAddressReservedForControlIO(MemoryType.Binary, this.NodeType, _Address))
+                    if ((oldValue != -1) && Utils.IsUniqueMemMapNode(_receiver, this) && Utils.IsMemoryAddressReservedForControlIO(MemoryType.Internal, this.NodeType, _Address))
                     {
-                        Memory = MemoryMap.Instance.GetDateTime(oldValue, MemoryType.Binary);
+                        Memory = MemoryMap.Instance.GetDateTime(oldValue, MemoryType.Internal);
                         Memory.Value = defaultPortValueDateTime;
                         Memory.Name = null;
                     }
@@ -111,11 +111,11 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     {
                         // With -1 the memory map picks the address, so _Address can end up
                         // different from value.
-                        Memory = MemoryMap.Instance.GetDateTime(MemoryType.Binary);
+                        Memory = MemoryMap.Instance.GetDateTime(MemoryType.Internal);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetDateTime(value, MemoryType.Binary);
+                        Memory = MemoryMap.Instance.GetDateTime(value, MemoryType.Internal);
                     }
 
                     _Address = Memory.Address;
@@ -125,7 +125,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // as taken.
                     if (NodeDescription == String.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Binary, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
                     // The event reports the requested value, which for -1 differs from the address
                     // actually stored.
@@ -205,7 +205,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 // The handler is removed from the cell at _Address. If Memory points somewhere
                 // else, its handler stays attached.
-                MemoryDateTime memory = MemoryMap.Instance.GetDateTime(_Address, MemoryType.Binary);
+                MemoryDateTime memory = MemoryMap.Instance.GetDateTime(_Address, MemoryType.Internal);
                 memory.PropertyChanged -= Memory_PropertyChanged;
                 memory.Name = null;
 
@@ -248,14 +248,14 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
 
-            Memory = MemoryMap.Instance.GetDateTime(Address, MemoryType.Binary);
+            Memory = MemoryMap.Instance.GetDateTime(Address, MemoryType.Internal);
 
             // An unnamed cell takes the saved description. A named cell overrides the saved
             // description instead.
             if (Memory.Name == String.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Binary, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
             }
             else
             {

@@ -67,10 +67,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         // Only the last node using this cell resets and frees it.
                         if (Utils.IsUniqueMemMapNode<InternalMemoryFloat>(_receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address))
                             {
                                 //Reset memory to default value
-                                Memory = MemoryMap.Instance.GetFloat(oldVal, MemoryType.bit);
+                                Memory = MemoryMap.Instance.GetFloat(oldVal, MemoryType.Internal);
                                 Memory.Value = defaultPortValueFloat;
                                 Memory.Name = null;
                             }
@@ -79,11 +79,11 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetFloat(MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetFloat(MemoryType.Internal);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.Internal);
                     }
 
                     // Takes the address the map returned, replacing -1 with a real one.
@@ -93,7 +93,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
                     RaisePropertyChanged("Address", oldVal, value);
@@ -121,7 +121,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 Address = -1;
             }
 
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Internal);
             // Follows renames of the cell so the description stays in step.
             Memory.PropertyChanged += Memory_PropertyChanged;
 
@@ -182,7 +182,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryFloat _Memory = MemoryMap.Instance.GetFloat(_Address, MemoryType.bit);
+                MemoryFloat _Memory = MemoryMap.Instance.GetFloat(_Address, MemoryType.Internal);
                 _Memory.PropertyChanged -= Memory_PropertyChanged;
                 _Memory.Name = null;
                 MemoryMap.Instance.Update();
@@ -231,12 +231,12 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
 
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Internal);
             // An unnamed cell takes the saved description; a named one overrides it.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
             }
             else
             {

@@ -67,10 +67,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         // Only the last node using this cell resets and frees it.
                         if (Utils.IsUniqueMemMapNode<InternalMemoryInt>(_receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address))
                             {
                                 //Reset memory to default value
-                                Memory = MemoryMap.Instance.GetInt(oldVal, MemoryType.bit);
+                                Memory = MemoryMap.Instance.GetInt(oldVal, MemoryType.Internal);
                                 Memory.Value = defaultPortValueInt;
                                 Memory.Name = null;
                             }
@@ -79,11 +79,11 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetInt(MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetInt(MemoryType.Internal);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.Internal);
                     }
 
                     // Takes the address the map returned, so -1 becomes a real address.
@@ -93,7 +93,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
                     RaisePropertyChanged("Address", oldVal, value);
@@ -121,7 +121,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 this.Address = -1;
             }
 
-            Memory = MemoryMap.Instance.GetInt(this.Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetInt(this.Address, MemoryType.Internal);
             // Follows renames of the cell so the description stays in step.
             Memory.PropertyChanged += Memory_PropertyChanged;
 
@@ -182,7 +182,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryInt _Memory = MemoryMap.Instance.GetInt(_Address, MemoryType.bit);
+                MemoryInt _Memory = MemoryMap.Instance.GetInt(_Address, MemoryType.Internal);
                 _Memory.PropertyChanged -= Memory_PropertyChanged;
                 _Memory.Name = null;
                 MemoryMap.Instance.Update();
@@ -231,12 +231,12 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
 
-            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Internal);
             // An unnamed cell takes the saved description; a named one overrides it.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
             }
             else
             {

@@ -68,10 +68,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         // Only the last node using this cell resets and frees it.
                         if (Utils.IsUniqueMemMapNode<InternalMemoryTimeSpan>(_receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address))
                             {
                                 //Reset memory to default value
-                                Memory = MemoryMap.Instance.GetTimeSpan(oldVal, MemoryType.bit);
+                                Memory = MemoryMap.Instance.GetTimeSpan(oldVal, MemoryType.Internal);
                                 Memory.Value = defaultPortValueTimeSpan;
                                 Memory.Name = null;
                             }
@@ -80,11 +80,11 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetTimeSpan(MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetTimeSpan(MemoryType.Internal);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetTimeSpan(value, MemoryType.bit);
+                        Memory = MemoryMap.Instance.GetTimeSpan(value, MemoryType.Internal);
                     }
 
                     // Takes the address the map returned, so -1 becomes a real address.
@@ -94,7 +94,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
                     RaisePropertyChanged("Address", oldVal, value);
@@ -139,7 +139,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 Address = -1;
             }
 
-            Memory = MemoryMap.Instance.GetTimeSpan(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetTimeSpan(Address, MemoryType.Internal);
             // Follows renames of the cell so the description stays in step.
             Memory.PropertyChanged += Memory_PropertyChanged;
 
@@ -207,7 +207,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryTimeSpan _Memory = MemoryMap.Instance.GetTimeSpan(_Address, MemoryType.bit);
+                MemoryTimeSpan _Memory = MemoryMap.Instance.GetTimeSpan(_Address, MemoryType.Internal);
                 _Memory.PropertyChanged -= Memory_PropertyChanged;
                 _Memory.Name = null;
                 MemoryMap.Instance.Update();
@@ -256,12 +256,12 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
 
-            Memory = MemoryMap.Instance.GetTimeSpan(Address, MemoryType.bit);
+            Memory = MemoryMap.Instance.GetTimeSpan(Address, MemoryType.Internal);
             // An unnamed cell takes the saved description; a named one overrides it.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.bit, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
             }
             else
             {

@@ -76,9 +76,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                         {
                             // This reads _Address, which still holds oldValue at this point
                             // because it is only reassigned further down.
-                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                             {
-                                Memory = MemoryMap.Instance.GetBit(oldValue, MemoryType.Out);
+                                Memory = MemoryMap.Instance.GetBit(oldValue, MemoryType.Output);
                                 Memory.Value = defaultPortValueBool;
                                 Memory.Name = null;
                             }
@@ -87,11 +87,11 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     //Connect to new Memory
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetBit(MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetBit(MemoryType.Output);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetBit(value, MemoryType.Output);
                     }
                     // The stored address is the one the memory map returned, so after a request of
                     // -1 it holds the real free address, not -1.
@@ -102,7 +102,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     // reservation.
                     if(NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
                     // The notice carries the requested value, which can be -1 even though _Address
                     // now holds the real address.
@@ -138,7 +138,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             }
 
             //Important: Update node description.
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Output);
             // This keeps the node description in step when the bit is renamed from outside the
             // diagram.
             Memory.PropertyChanged += Memory_PropertyChanged;
@@ -222,8 +222,8 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             // cleanly.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
-                var memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.Out);
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                var memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.Output);
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                 {
                     memoryBit.PropertyChanged -= Memory_PropertyChanged;
                     memoryBit.Name = null;
@@ -261,13 +261,13 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             Address = Convert.ToInt32(XHelper.Read("MemMapAddress", e, ""));
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
-            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Output);
             // An unnamed bit takes the saved description and this node reserves it; a bit already
             // named keeps its current name, which overrides the description in the file.
             if(Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
             }
             else
             {

@@ -68,9 +68,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     {
                         if (Utils.IsUniqueMemMapNode(_receiver, this))
                         {
-                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                             {
-                                Memory = MemoryMap.Instance.GetFloat(oldValue, MemoryType.Out);
+                                Memory = MemoryMap.Instance.GetFloat(oldValue, MemoryType.Output);
                                 Memory.Value = defaultPortValueFloat;
                                 Memory.Name = null;
                             }
@@ -79,18 +79,18 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     //Connect to new Memory
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetFloat(MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetFloat(MemoryType.Output);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetFloat(value, MemoryType.Output);
                     }
                     _Address = Memory.Address;
                     NodeDescription = Memory.Name;
                     // An empty name means the float is free to claim under this node's type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
                     RaisePropertyChanged("Address", oldValue, value);
                 }
@@ -124,7 +124,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             }
 
             //Important: Update node description.
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Output);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -184,8 +184,8 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
 
-                var memoryFloat = MemoryMap.Instance.GetFloat(_Address, MemoryType.Out);
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                var memoryFloat = MemoryMap.Instance.GetFloat(_Address, MemoryType.Output);
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                 {
                     memoryFloat.PropertyChanged -= Memory_PropertyChanged;
                     memoryFloat.Name = null;
@@ -221,12 +221,12 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             Address = Convert.ToInt32(XHelper.Read("MemMapAddress", e, ""));
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
-            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Output);
             // A name already set in memory wins over the saved description.
             if(Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
             }
             else
             {

@@ -67,9 +67,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     {
                         if (Utils.IsUniqueMemMapNode(_receiver, this))
                         {
-                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                            if(Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                             {
-                                Memory = MemoryMap.Instance.GetInt(oldValue, MemoryType.Out);
+                                Memory = MemoryMap.Instance.GetInt(oldValue, MemoryType.Output);
                                 Memory.Value = defaultPortValueInt;
                                 Memory.Name = null;
                             }
@@ -78,18 +78,18 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     //Connect to new Memory
                     if (value == -1)
                     {
-                        Memory = MemoryMap.Instance.GetInt(MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetInt(MemoryType.Output);
                     }
                     else
                     {
-                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.Out);
+                        Memory = MemoryMap.Instance.GetInt(value, MemoryType.Output);
                     }
                     _Address = Memory.Address;
                     NodeDescription = Memory.Name;
                     // An unnamed integer is reserved for this node's type; a named one is shared.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
                     RaisePropertyChanged("Address", oldValue, value);
                 }
@@ -121,7 +121,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             }
 
             //Important: Update node description.
-            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Output);
             Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
@@ -181,8 +181,8 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             // Name and reservation are released only by the last node on the address.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
-                var memoryInt = MemoryMap.Instance.GetInt(_Address, MemoryType.Out);
-                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address))
+                var memoryInt = MemoryMap.Instance.GetInt(_Address, MemoryType.Output);
+                if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                 {
                     memoryInt.PropertyChanged -= Memory_PropertyChanged;
                     memoryInt.Name = null;
@@ -219,12 +219,12 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
             Address = Convert.ToInt32(XHelper.Read("MemMapAddress", e, ""));
             NodeName = XHelper.Read("NodeName", e, "");
             NodeDescription = XHelper.Read("NodeDescription", e, "");
-            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Out);
+            Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Output);
             // An existing memory name overrides the saved description.
             if (Memory.Name == string.Empty)
             {
                 Memory.Name = NodeDescription;
-                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Out, NodeType, _Address);
+                Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
             }
             else
             {
