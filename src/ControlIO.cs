@@ -314,19 +314,10 @@ namespace RG.ControlIO {
                 // Remove all Links that are not found in the diagram.
                 for(int i = GlobalVariables.sortedLinksList.Count - 1; i >= 0; i--) {
                     // A link gone from the model resets its target socket to the default values
-                    // and marks it unlinked before being dropped. Errors are logged and the link
-                    // is removed anyway.
+                    // and unmarks both its sockets before being dropped, as a delete does. Errors are
+                    // logged and the link is removed anyway.
                     if(!diagramLinks.Contains(GlobalVariables.sortedLinksList[i])) {
-                        BaseNodeData currentNode = GlobalVariables.sortedLinksList[i].to;
-                        try {
-                            currentNode.WriteBit(GlobalConstants.defaultSocketValueBool, GlobalVariables.sortedLinksList[i].indexTo);
-                            currentNode.WriteDouble(GlobalConstants.defaultSocketValueDouble, GlobalVariables.sortedLinksList[i].indexTo);
-                            currentNode.WriteStr(GlobalConstants.defaultSocketValueString, GlobalVariables.sortedLinksList[i].indexTo);
-                            currentNode.SetIfInputSocketIsLinked(GlobalVariables.sortedLinksList[i].indexTo, false);
-                        }
-                        catch(Exception e) {
-                            ControlIO.log.Error(string.Format (Properties.Resources.Error_UndoRedo, e.Message), e);
-                        }
+                        GlobalVariables.sortedLinksList[i].ResetSocketsConnectedToLink();
 
                         GlobalVariables.sortedLinksList.Remove(GlobalVariables.sortedLinksList[i]);
                     }
@@ -335,11 +326,11 @@ namespace RG.ControlIO {
                 // Add all Links that are found in the diagram and are not currently loaded.
                 for(int i = diagramLinks.Count - 1; i >= 0; i--) {
                     var currentLink = diagramLinks[i];
-                    // A link restored by undo or redo is appended and its target socket is marked
-                    // linked.
+                    // A link restored by undo or redo is appended and both its sockets are marked
+                    // linked, as when it was drawn.
                     if(!GlobalVariables.sortedLinksList.Contains(currentLink)) {
                         GlobalVariables.sortedLinksList.Add(currentLink);
-                        currentLink.to.SetIfInputSocketIsLinked(currentLink.indexTo, true);
+                        currentLink.Build(_receiver, currentLink.from, currentLink.indexFrom, currentLink.to, currentLink.indexTo, currentLink.format);
                     }
                 }
             }

@@ -1289,10 +1289,10 @@ namespace RG.ControlIO {
             controlRunningMem.Value = false;
             MemoryMap.Instance.Update();
 
-            // exitEvent None means the window itself was closed. Otherwise the exit command runs
-            // with exitEvent set to Closing. In both cases enableExitingApp decides whether
-            // closing goes ahead.
-            if(Instance.exitEvent == ExitEvents.None) {
+            // An exitEvent other than None means the exit command already ran. None means the
+            // window itself was closed, so the exit command runs with exitEvent set to Closing.
+            // In both cases enableExitingApp decides whether closing goes ahead.
+            if(Instance.exitEvent != ExitEvents.None) {
                 e.Cancel = this.enableExitingApp == false;
             } else {
                 Instance.exitEvent = ExitEvents.Closing;
@@ -1358,7 +1358,7 @@ namespace RG.ControlIO {
         ///     Keeps the tags pallet and the input/output nodes in sync with the names of the memory map.
         /// </summary>
         private void SwitchVariableType(MemoryMap sender, MemoriesChangedEventArgs value) {
-            // Bit and Float memories also sync the descriptions of input and output nodes. Int,
+            // Bit, Int and Float memories also sync the descriptions of input and output nodes.
             // DateTime and TimeSpan only update the tags list. The DateTime and TimeSpan
             // collections may be null, while the others are used as they are.
             foreach(MemoryBit memory in value.MemoriesBit) {
@@ -1368,7 +1368,9 @@ namespace RG.ControlIO {
             }
 
             foreach(MemoryInt memory in value.MemoriesInt) {
-                UpdateTagItem(memory);
+                UpdateTagItem(memory,
+                    typeof(OutputInt), node => ((OutputInt)node).Address,
+                    typeof(InputInt), node => ((InputInt)node).Address);
             }
 
             foreach(Engine.MemoryFloat memory in value.MemoriesFloat) {

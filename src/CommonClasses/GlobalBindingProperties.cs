@@ -414,7 +414,8 @@ namespace RG.ControlIO.CommonClasses
         }
 
         /// <summary>
-        /// Raises no PropertyChanged, so a binding sees only the value present when it reads it.
+        /// Raises PropertyChanged, because the window title is set after the window's bindings
+        /// have read it.
         /// </summary>
         public string ApplicationTitle
         {
@@ -424,6 +425,8 @@ namespace RG.ControlIO.CommonClasses
                 if (_ApplicationTitle != value)
                 {
                     _ApplicationTitle = value;
+                    var args = PropertyChanged;
+                    if (args != null) args(this, new PropertyChangedEventArgs("ApplicationTitle"));
                 }
             }
         }

@@ -1,23 +1,55 @@
 // Stand-in for Hardcodet.Wpf.GenericTreeView (TreeViewBase<T>), written from the callers in src/.
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace Hardcodet.Wpf.GenericTreeView
 {
     /// <summary>
-    /// A TreeView that shows a bound hierarchy of T: one TreeViewItem per item (its Header is the
-    /// item), children taken from GetChildItems. Items that were expanded stay expanded when the
-    /// tree is rebuilt, matched by their keys and their parents' keys.
+    /// A TreeView that shows a bound hierarchy of T: the root items are its ItemsSource and each
+    /// item's children are taken from GetChildItems, so the TreeViewItems are generated containers
+    /// and mouse events reach the handlers with the tree as their source. Items that were expanded
+    /// stay expanded when their containers are made again, matched by their keys and their
+    /// parents' keys.
     /// </summary>
     public abstract class TreeViewBase<T> : TreeView where T : class
     {
         /// <summary>
-        /// Registers Items, the root items of the tree; setting it rebuilds the tree.
+        /// Registers Items, the root items of the tree.
         /// </summary>
         public static readonly DependencyProperty ItemsProperty =
             DependencyProperty.Register("Items", typeof(IEnumerable<T>), typeof(TreeViewBase<T>),
-                new PropertyMetadata(null, (d, e) => ((TreeViewBase<T>)d).Refresh()));
+                new PropertyMetadata(null, (d, e) => ((TreeViewBase<T>)d).ItemsSource = (IEnumerable<T>)e.NewValue));
+
+        private readonly HashSet<string> expanded = new HashSet<string>();
+        private T selected;
+
+        /// <summary>
+        /// Shows each item by its ToString, its children from GetChildItems, and keeps track of
+        /// the expanded items.
+        /// </summary>
+        protected TreeViewBase()
+        {
+            var header = new FrameworkElementFactory(typeof(TextBlock));
+            header.SetBinding(TextBlock.TextProperty, new Binding());
+            ItemTemplate = new HierarchicalDataTemplate
+            {
+                VisualTree = header,
+                ItemsSource = new Binding { Converter = new ItemConverter(item => GetChildItems((T)item)) }
+            };
+            var containerStyle = new Style(typeof(TreeViewItem));
+            containerStyle.Setters.Add(new Setter(TreeViewItem.IsExpandedProperty, new Binding
+            {
+                Mode = BindingMode.OneTime,
+                Converter = new ItemConverter(item => item is T && expanded.Contains(GetPath((T)item)))
+            }));
+            ItemContainerStyle = containerStyle;
+            AddHandler(TreeViewItem.ExpandedEvent, new RoutedEventHandler((s, e) => expanded.Add(GetPath(ItemOf(e)))));
+            AddHandler(TreeViewItem.CollapsedEvent, new RoutedEventHandler((s, e) => expanded.Remove(GetPath(ItemOf(e)))));
+        }
 
         /// <summary>
         /// The root items of the tree.
@@ -29,15 +61,12 @@ namespace Hardcodet.Wpf.GenericTreeView
         }
 
         /// <summary>
-        /// The item of the selected TreeViewItem, or null.
+        /// The item last selected, or null. It is kept when its TreeViewItem is unselected again,
+        /// as the window does at once on every selection (LeftPalletItem_ExpandOnSelected).
         /// </summary>
         public new T SelectedItem
         {
-            get
-            {
-                var container = base.SelectedItem as TreeViewItem;
-                return container == null ? null : container.Header as T;
-            }
+            get { return selected; }
         }
 
         /// <summary>
@@ -56,44 +85,29 @@ namespace Hardcodet.Wpf.GenericTreeView
         public abstract T GetParentItem(T item);
 
         /// <summary>
-        /// Rebuilds the tree from the current contents of Items.
+        /// Shows the current contents of Items again; the item last selected is forgotten.
         /// </summary>
         public void Refresh()
         {
-            var expanded = new HashSet<string>();
-            CollectExpanded(base.Items, expanded);
-
-            base.Items.Clear();
-            if (Items == null)
-            {
-                return;
-            }
-            foreach (T item in Items)
-            {
-                base.Items.Add(CreateContainer(item, expanded));
-            }
+            selected = null;
+            base.Items.Refresh();
         }
 
-        private TreeViewItem CreateContainer(T item, HashSet<string> expanded)
+        /// <summary>
+        /// Keeps the item of each new selection.
+        /// </summary>
+        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
         {
-            var container = new TreeViewItem { Header = item, IsExpanded = expanded.Contains(GetPath(item)) };
-            foreach (T child in GetChildItems(item))
+            if (e.NewValue is T)
             {
-                container.Items.Add(CreateContainer(child, expanded));
+                selected = (T)e.NewValue;
             }
-            return container;
+            base.OnSelectedItemChanged(e);
         }
 
-        private void CollectExpanded(ItemCollection containers, HashSet<string> expanded)
+        private static T ItemOf(RoutedEventArgs e)
         {
-            foreach (TreeViewItem container in containers)
-            {
-                if (container.IsExpanded)
-                {
-                    expanded.Add(GetPath((T)container.Header));
-                }
-                CollectExpanded(container.Items, expanded);
-            }
+            return (T)((TreeViewItem)e.OriginalSource).Header;
         }
 
         /// <summary>
@@ -103,6 +117,29 @@ namespace Hardcodet.Wpf.GenericTreeView
         {
             T parent = GetParentItem(item);
             return parent == null ? GetItemKey(item) : GetPath(parent) + "/" + GetItemKey(item);
+        }
+
+        /// <summary>
+        /// Hands an item to the given function in a binding.
+        /// </summary>
+        private class ItemConverter : IValueConverter
+        {
+            private readonly Func<object, object> convert;
+
+            public ItemConverter(Func<object, object> convert)
+            {
+                this.convert = convert;
+            }
+
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return convert(value);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
         }
     }
 }

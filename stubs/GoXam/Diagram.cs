@@ -462,9 +462,13 @@ namespace Northwoods.GoXam
             }
         }
 
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        /// <summary>
+        /// A running tool finishes on the tunnelling release, so a control in a node that handles
+        /// the release (a button, a text box) cannot leave the tool running.
+        /// </summary>
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(e);
+            base.OnPreviewMouseLeftButtonUp(e);
             pressedNode = null;
             DiagramTool tool = currentTool;
             currentTool = null;
@@ -476,14 +480,32 @@ namespace Northwoods.GoXam
         }
 
         /// <summary>
-        /// The Delete key deletes the selection through the command handler.
+        /// The Delete key deletes the selection through the command handler; Ctrl with C, X, V, Z,
+        /// Y or A runs its copy, cut, paste, undo, redo or select all command.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.Key == Key.Delete && currentTool == null)
+            if (currentTool != null)
+            {
+                return;
+            }
+            if (e.Key == Key.Delete)
             {
                 CommandHandler.Delete();
+                return;
+            }
+            if (Keyboard.Modifiers != ModifierKeys.Control)
+            {
+                return;
+            }
+            ICommand command = e.Key == Key.C ? CommandHandler.CopyCommand : e.Key == Key.X ? CommandHandler.CutCommand
+                : e.Key == Key.V ? CommandHandler.PasteCommand : e.Key == Key.Z ? CommandHandler.UndoCommand
+                : e.Key == Key.Y ? CommandHandler.RedoCommand : e.Key == Key.A ? CommandHandler.SelectAllCommand : null;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+                e.Handled = true;
             }
         }
 
@@ -505,10 +527,14 @@ namespace Northwoods.GoXam
             }
         }
 
+        /// <summary>
+        /// The capture covers the diagram's subtree, so the parts under the mouse still see it
+        /// (a node shows its ports while a link is dragged over it).
+        /// </summary>
         private void StartTool(DiagramTool tool)
         {
             currentTool = tool;
-            CaptureMouse();
+            Mouse.Capture(this, CaptureMode.SubTree);
         }
 
         private void Raise(DiagramEventHandler handler, Part part)

@@ -305,12 +305,11 @@ namespace RG.ControlIO.Nodes.Plugins
     {
       base.LoadFromXElement(e);
       NodeName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeName", e, "");
-      // A node whose assembly or ID was set before loading is saved back under the plain
-      // custom-node type.
+      // A node whose assembly or ID was set before loading keeps the async node type.
       if (assemblyName == null && nodeID == null)
         NodeType = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeType", e, "");
       else
-        NodeType = "InternalCustomNode";
+        NodeType = nameof (InternalCustomNodeAsync);
       if (assemblyName == null)
         assemblyName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"AssemblyName", e, "");
       if (nodeID == null)
