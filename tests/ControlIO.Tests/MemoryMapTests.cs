@@ -108,5 +108,21 @@ namespace ControlIO.Tests
             Assert.Equal("", first.Name);
             Assert.Same(first, map.GetBit(MemoryType.Internal));
         }
+
+        [Fact]
+        public void AddressesAndNamesKeepToTheAreaLimits()
+        {
+            Assert.Equal(511, map.GetBit(511, MemoryType.Output).Address);
+            Assert.Throws<ArgumentOutOfRangeException>(() => map.GetBit(512, MemoryType.Output));
+            Assert.Throws<ArgumentOutOfRangeException>(() => map.GetFloat(256, MemoryType.Input));
+            Assert.Throws<ArgumentOutOfRangeException>(() => map.GetInt(-1, MemoryType.Internal));
+
+            MemoryInt memory = map.GetInt(255, MemoryType.Internal);
+            memory.Name = new string('n', 70);
+            map.Update();
+
+            Assert.Equal(new string('n', 64), memory.Name);
+            Assert.Equal(memory.Name, external.ReadName(MemoryMapLayout.Cell(MemoryType.Internal, typeof(MemoryInt), 255)));
+        }
     }
 }
