@@ -6,12 +6,12 @@ namespace ControlIO.Plugins
     public abstract class CustomNode : BaseCustomNode
     {
         /// <summary>
-        /// Called every main cycle before any plugin's Update, with the last cycle's duration in ms.
+        /// Called every main cycle before this node's Update, with the last cycle's duration in ms.
         /// </summary>
         public virtual void BeforeUpdate(long elapsedMilliseconds) { }
 
         /// <summary>
-        /// Called every main cycle after every plugin's Update, with the last cycle's duration in ms.
+        /// Called every main cycle after this node's Update, with the last cycle's duration in ms.
         /// </summary>
         public virtual void AfterUpdate(long elapsedMilliseconds) { }
     }

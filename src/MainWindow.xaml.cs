@@ -1285,10 +1285,6 @@ namespace RG.ControlIO {
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
-            // The running flag is cleared and pushed out first, before the close decision.
-            controlRunningMem.Value = false;
-            MemoryMap.Instance.Update();
-
             // An exitEvent other than None means the exit command already ran. None means the
             // window itself was closed, so the exit command runs with exitEvent set to Closing.
             // In both cases enableExitingApp decides whether closing goes ahead.
@@ -1299,8 +1295,12 @@ namespace RG.ControlIO {
                 MenuItemExit.Command.Execute(this);
                 e.Cancel = this.enableExitingApp == false;
             }
-            // Preferences are saved only when the window really closes.
+            // The running flag is cleared and pushed out, and preferences are saved, only when the
+            // window really closes.
             if(e.Cancel == false) {
+                controlRunningMem.Value = false;
+                MemoryMap.Instance.Update();
+
                 UserPreferences prefs = new UserPreferences();
                 prefs.WindowHeight = this.Height;
                 prefs.WindowWidth = this.Width;

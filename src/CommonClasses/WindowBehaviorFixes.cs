@@ -63,7 +63,8 @@ namespace RG.ControlIO.CommonClasses
 
             Point mouse = e.GetPosition(window);
             double share = mouse.X / window.ActualWidth;
-            Point screen = window.PointToScreen(mouse);
+            // PointToScreen gives device pixels; Left and Top are device-independent units.
+            Point screen = PresentationSource.FromVisual(window).CompositionTarget.TransformFromDevice.Transform(window.PointToScreen(mouse));
             window.WindowState = WindowState.Normal;
             window.Left = screen.X - window.RestoreBounds.Width * share;
             window.Top = screen.Y - mouse.Y;

@@ -158,7 +158,8 @@ namespace RG.ControlIO
         #region Cycle
         /// <summary>
         /// Runs the node once per cycle: a second call in the same cycle returns at once, so sources
-        /// and plugins advance exactly once however often the window calls this.
+        /// and plugins advance exactly once however often the window calls this. The flag is set
+        /// after the hooks, so memory nodes still reload their value from the memory while they run.
         /// </summary>
         public virtual void Execute()
         {
@@ -166,7 +167,6 @@ namespace RG.ControlIO
             {
                 return;
             }
-            executedInCurrentProcessingCycle = true;
 
             UpdateInputsNodes();
             UpdateSourcesNodes();
@@ -174,6 +174,7 @@ namespace RG.ControlIO
             UpdatePluginsNodes();
             AfterUpdatePluginsNodes();
             UpdateOutputsAndMemoriesNodes();
+            executedInCurrentProcessingCycle = true;
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ using System;
 namespace Xceed.Wpf.Toolkit.Core.Input
 {
     /// <summary>
-    /// Sent with InputValidationError when typed text is not a valid number.
+    /// Sent with InputValidationError when typed text is not a valid number or is out of range.
     /// </summary>
     public class InputValidationErrorEventArgs : EventArgs
     {

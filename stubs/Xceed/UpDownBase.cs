@@ -12,8 +12,8 @@ namespace Xceed.Wpf.Toolkit
 {
     /// <summary>
     /// A numeric box: a TextBox whose text is committed to Value when it loses keyboard focus.
-    /// Value stays within Minimum and Maximum; text that does not parse raises
-    /// InputValidationError and the last valid value is shown again.
+    /// Value stays within Minimum and Maximum; text that does not parse, or a number outside them,
+    /// raises InputValidationError and the last valid value is shown again.
     /// </summary>
     public abstract class UpDownBase<T> : ContentControl where T : struct, IComparable<T>
     {
@@ -39,7 +39,7 @@ namespace Xceed.Wpf.Toolkit
         private readonly TextBox _textBox = new TextBox();
 
         /// <summary>
-        /// Raised when the typed text is not a valid number.
+        /// Raised when the typed text is not a valid number or lies outside Minimum and Maximum.
         /// </summary>
         public event EventHandler<InputValidationErrorEventArgs> InputValidationError;
 
@@ -90,17 +90,16 @@ namespace Xceed.Wpf.Toolkit
             {
                 Value = null;
             }
-            else if (TryParse(text, out parsed))
+            else if (TryParse(text, out parsed) && Clamp(parsed).Equals(parsed))
             {
-                // Clamped here as well, so the bound source gets the value the box shows.
-                Value = Clamp(parsed);
+                Value = parsed;
             }
             else
             {
                 InputValidationError?.Invoke(this, new InputValidationErrorEventArgs());
             }
 
-            // The text always ends up showing the (clamped) value.
+            // The text always ends up showing the value.
             ShowValue();
         }
 

@@ -305,11 +305,12 @@ namespace RG.ControlIO.Nodes.Plugins
     {
       base.LoadFromXElement(e);
       NodeName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeName", e, "");
-      // A node whose assembly or ID was set before loading keeps the async node type.
+      // A node whose assembly or ID was set before loading is saved back under the plain
+      // custom-node type.
       if (assemblyName == null && nodeID == null)
         NodeType = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeType", e, "");
       else
-        NodeType = nameof (InternalCustomNodeAsync);
+        NodeType = "InternalCustomNode";
       if (assemblyName == null)
         assemblyName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"AssemblyName", e, "");
       if (nodeID == null)
