@@ -126,8 +126,6 @@ namespace RG.ControlIO {
                                 PluginsTreeItem currentSubCategory =
                                     new PluginsTreeItem(pluginInfo.SubCategoryAttrib, currentPlugin);
                                 currentSubCategory.IsNode = false;
-                                currentPlugin.SubCategories.Add(currentSubCategory);
-                                moduleSubcategory.Add(pluginInfo.SubCategoryAttrib, currentSubCategory);
 
                                 // We add the node on the sub category.
                                 PluginsTreeItem newNode =
@@ -143,9 +141,11 @@ namespace RG.ControlIO {
                                     WriteLoggerInfo(string.Format (Properties.Resources.Error_Creating_Plugin, pluginInfo.NodeNameAttrib,
                                         pluginInfo.AssemblyFileName));
                                     // A node with neither a sync nor an async instance is logged
-                                    // and skipped.
+                                    // and skipped, before its subcategory is attached.
                                     continue;
                                 }
+                                currentPlugin.SubCategories.Add(currentSubCategory);
+                                moduleSubcategory.Add(pluginInfo.SubCategoryAttrib, currentSubCategory);
                                 currentSubCategory.SubCategories.Add(newNode);
                             }
                             else {
@@ -172,6 +172,11 @@ namespace RG.ControlIO {
                         // The Module is directly connected to the node
                         else {
                             if (assemblyFileName == pluginInfo.CategoryAttrib) {
+                                if (pluginInfo.NodeInstance == null && pluginInfo.NodeInstanceAsync == null) {
+                                    WriteLoggerInfo(string.Format (Properties.Resources.Error_Creating_Plugin, pluginInfo.NodeNameAttrib,
+                                        pluginInfo.AssemblyFileName));
+                                    continue;
+                                }
                                 PluginsTreeItem newNode = new PluginsTreeItem(pluginInfo.NodeNameAttrib,
                                     currentPlugin);
                                 newNode.IsNode = true;

@@ -390,7 +390,7 @@ namespace RG.ControlIO {
             }
 
             // Send is the highest dispatcher priority, so the cycle tick runs ahead of input and
-            // rendering work. The interval is read from MainCycleTime only here.
+            // rendering work. The interval starts from MainCycleTime here; its setter keeps it after.
             mainTimer = new System.Windows.Threading.DispatcherTimer
                 (System.Windows.Threading.DispatcherPriority.Send);
             mainTimer.Interval = TimeSpan.FromMilliseconds(globalBindingProperties.MainCycleTime);

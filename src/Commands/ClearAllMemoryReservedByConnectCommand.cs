@@ -101,8 +101,9 @@ namespace RG.ControlIO.Commands
             catch (Exception ex)
             {
                 // Error_Clearing_Memory is a format string that takes the exception message as its
-                // only argument.
-                _receiver.WriteLoggerError(string.Format(Properties.Resources.Error_Clearing_Memory, ex.Message), ex);
+                // only argument. Without a receiver the error goes to this class's own log.
+                if (_receiver != null) _receiver.WriteLoggerError(string.Format(Properties.Resources.Error_Clearing_Memory, ex.Message), ex);
+                else log.Error(string.Format(Properties.Resources.Error_Clearing_Memory, ex.Message), ex);
             }
         }
     }

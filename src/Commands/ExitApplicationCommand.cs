@@ -45,13 +45,14 @@ namespace RG.ControlIO.Commands
             {
                 messageBoxResult = CustomMessageBox.ShowYesNoCancel(
                   string.Format(Properties.Resources.Save_Changes_Message, _receiver.globalBindingProperties.SavedFileName), "Save Diagram", "Save", "Don't Save", "Cancel");
-                // Save runs the save dialog, and exit continues afterwards whatever that save did.
+                // Save runs the save dialog; a cancelled or failed save stops the exit as Cancel does.
                 switch (messageBoxResult)
                 {
                     case MessageBoxResult.No:
                         break;
                     case MessageBoxResult.Yes:
                         _receiver.SaveDialogCommand.Execute(null);
+                        if (!_receiver.globalBindingProperties.IsDiagramCurrentlySaved) goto case MessageBoxResult.Cancel;
                         break;
                     case MessageBoxResult.Cancel:
                         _receiver.enableExitingApp = false;

@@ -43,10 +43,11 @@ namespace RG.ControlIO.Commands
                 {
                     case MessageBoxResult.No:
                         break;
-                    // The "Save As" button maps to Yes and runs SaveDialogCommand. The diagram is
-                    // cleared afterwards regardless of the save result.
+                    // The "Save As" button maps to Yes and runs SaveDialogCommand. A cancelled or
+                    // failed save leaves the diagram as it is.
                     case MessageBoxResult.Yes:
                         _receiver.SaveDialogCommand.Execute(null);
+                        if (!_receiver.globalBindingProperties.IsDiagramCurrentlySaved) return;
                         break;
                     case MessageBoxResult.Cancel:
                         // Cancel returns before the clear, leaving the diagram as it is.

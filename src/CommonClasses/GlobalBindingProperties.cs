@@ -293,12 +293,12 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _MainCycleTime = value;
+                // Cycle time is in milliseconds, so 100 gives the main timer a 0.1 s interval. The
+                // timer exists only once the window has loaded.
+                if (_receiver.mainTimer != null) _receiver.mainTimer.Interval = TimeSpan.FromMilliseconds(MainCycleTime);
                 var args = PropertyChanged;
                 if (args != null)
                 {
-                    // Cycle time is in milliseconds, so 100 gives the main timer a 0.1 s interval.
-                    _receiver.mainTimer.Interval = TimeSpan.FromMilliseconds(MainCycleTime);
-
                     args(this, new PropertyChangedEventArgs("MainCycleTime"));
                 }
                 // Raised on every assignment, including an unchanged value.

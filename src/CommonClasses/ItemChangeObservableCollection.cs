@@ -33,6 +33,18 @@ namespace RG.ControlIO.CommonClasses
 
         }
 
+        /// <summary>
+        /// Clear raises Reset with no old items, so the cleared items are unhooked here first.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            foreach (INotifyPropertyChanged item in this)
+            {
+                item.PropertyChanged -= this.ItemPropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         private void ItemPropertyChanged (object sender, PropertyChangedEventArgs e)
         {
             // The old and new item are the same object; the Replace action only tells listeners to

@@ -376,7 +376,7 @@ namespace RG.ControlIO.CommonClasses
 
         public static void AddDiagramPositionAttribute(XElement element, Point position)
         {
-            element.Add(new XAttribute("DiagramPosition", position.ToString()));
+            element.Add(new XAttribute("DiagramPosition", position.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public static bool GetDiagramPositionAttribute(XElement element, ref Point position)
@@ -386,8 +386,9 @@ namespace RG.ControlIO.CommonClasses
                 return false;
             try
             {
-                // The position is written with Point.ToString and read back with Point.Parse. A
-                // value that does not parse returns false and leaves position unchanged.
+                // The position is written in the invariant culture and read back with Point.Parse,
+                // which reads that culture. A value that does not parse returns false and leaves
+                // position unchanged.
                 position = Point.Parse(attr.Value);
             }
             catch
@@ -399,17 +400,16 @@ namespace RG.ControlIO.CommonClasses
 
         public static void AddDiagramScaleAtribute(XElement element, double scale)
         {
-            // The scale is written with the current culture's format and read back with
-            // Double.TryParse in the same way. A file saved under another decimal separator may
-            // not parse back.
-            element.Add(new XAttribute("DiagramScale", scale.ToString()));
+            // The scale is written and read back in the invariant culture, so a file reads the same
+            // under any decimal separator.
+            element.Add(new XAttribute("DiagramScale", scale.ToString(System.Globalization.CultureInfo.InvariantCulture)));
         }
 
         public static bool GetDiagramScaleAttribute(XElement element, ref double scale)
         {
             XAttribute attr = element.Attribute("DiagramScale");
 
-            return attr != null && Double.TryParse(attr.Value, out scale);
+            return attr != null && Double.TryParse(attr.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scale);
         }
         #endregion
 
@@ -690,22 +690,22 @@ namespace RG.ControlIO.CommonClasses
         private static bool ReadSaveFile(ControlIO _receiver, out XElement rootElement, string fileName)
         {
             rootElement = null;
-            // SavedFilePath is set before the read is tried, so the error messages below name this
-            // file even when loading fails.
-            _receiver.globalBindingProperties.SavedFilePath = fileName;
+            // SavedFilePath is set only once the file has been read, so a file that fails to load is
+            // never the target of the next save; the error messages name it directly.
             try
             {
                 rootElement = XElement.Load(fileName);
+                _receiver.globalBindingProperties.SavedFilePath = fileName;
                 return true;
             }
             catch (FileNotFoundException ex)
             {
-                _receiver.WriteLoggerError(string.Format(Resources.Error_File_Doesnt_Exist, _receiver.globalBindingProperties.SavedFilePath), ex);
+                _receiver.WriteLoggerError(string.Format(Resources.Error_File_Doesnt_Exist, fileName), ex);
                 return false;
             }
             catch (Exception ex)
             {
-                _receiver.WriteLoggerError(string.Format(Resources.Error_Loading_File, _receiver.globalBindingProperties.SavedFilePath), ex);
+                _receiver.WriteLoggerError(string.Format(Resources.Error_Loading_File, fileName), ex);
                 return false;
             }
         }
@@ -817,14 +817,15 @@ namespace RG.ControlIO.CommonClasses
             MessageBoxResult result = MessageBoxResult.None;
             if (!_receiver.globalBindingProperties.IsDiagramCurrentlySaved)
             {
-                // Yes saves first and then loads, and No discards the changes. Load goes ahead
-                // even when the save is cancelled or fails; only Cancel stops it.
+                // Yes saves first and then loads, and No discards the changes. A cancelled or
+                // failed save stops the load, as Cancel does.
                 result = CustomMessageBox.ShowYesNoCancel(string.Format(Resources.Save_Changes_Message, _receiver.globalBindingProperties.SavedFileName), "New Diagram", "Save As", "Don't Save", "Cancel");
                 switch (result)
                 {
                     case MessageBoxResult.Yes:
                         {
                             Utils.SaveDiagram(_receiver);
+                            if (!_receiver.globalBindingProperties.IsDiagramCurrentlySaved) return false;
                         }
                         break;
                     case MessageBoxResult.No:

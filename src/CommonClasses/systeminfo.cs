@@ -27,8 +27,10 @@ namespace RG.ControlIO.CommonClasses
         public static string OsName()
         {
             // First throws if WMI returns no operating system; a null caption gives "Unknown".
-            var name = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem")
-                .Get()
+            object name;
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+            using (var results = searcher.Get())
+                name = results
                 .OfType<ManagementObject>()
                 .Select(x => x.GetPropertyValue("Caption"))
                 .First();
@@ -45,9 +47,9 @@ namespace RG.ControlIO.CommonClasses
 
         public static int OsTime()
         {
-            // TickCount is milliseconds since boot, so dividing by 60 gives neither seconds nor
-            // minutes: 120000 ms gives 2000.
-            return Environment.TickCount/60;
+            // TickCount is milliseconds since boot, so dividing by 60000 gives whole minutes:
+            // 120000 ms gives 2.
+            return Environment.TickCount/60000;
         }
 
         public static string SystemDirectory()
@@ -57,7 +59,7 @@ namespace RG.ControlIO.CommonClasses
 
         public static int AvailableRam()
         {
-            var availableMemory = new PerformanceCounter("Memory", "Available Bytes");
+            using (var availableMemory = new PerformanceCounter("Memory", "Available Bytes"))
             // Available bytes are converted to MiB: 2147483648 / 1048576 = 2048.
             return Convert.ToInt32(Math.Round((availableMemory.NextValue() )/1048576));
         }
@@ -75,9 +77,10 @@ namespace RG.ControlIO.CommonClasses
         public static string GraphicCardName()
         {
 
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DisplayConfiguration");
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DisplayConfiguration"))
+            using (var results = searcher.Get())
             // Returns null when no display configuration is found.
-            return (from ManagementObject mo in searcher.Get()
+            return (from ManagementObject mo in results
                     from property in mo.Properties.Cast<PropertyData>()
                     where property.Name == "Description"
                     select property.Value.ToString()).FirstOrDefault();    
@@ -86,44 +89,50 @@ namespace RG.ControlIO.CommonClasses
 
         public static string CpuName()
         {
-            var localMachine =
+            using (var localMachine =
               Registry.LocalMachine.OpenSubKey(
                 "Hardware\\Description\\System\\CentralProcessor\\0",
-                RegistryKeyPermissionCheck.ReadSubTree);
-            // Returns null when the key or the value is absent.
-            if (localMachine == null)
-                return null;
-            if (localMachine.GetValue("ProcessorNameString") == null)
-                return null;
-            return localMachine.GetValue("ProcessorNameString").ToString();
+                RegistryKeyPermissionCheck.ReadSubTree))
+            {
+                // Returns null when the key or the value is absent.
+                if (localMachine == null)
+                    return null;
+                if (localMachine.GetValue("ProcessorNameString") == null)
+                    return null;
+                return localMachine.GetValue("ProcessorNameString").ToString();
+            }
         }
 
         public static int CpuFrequency()
         {
-            var localMachine =
+            using (var localMachine =
               Registry.LocalMachine.OpenSubKey(
                 "Hardware\\Description\\System\\CentralProcessor\\0",
-                RegistryKeyPermissionCheck.ReadSubTree);
-            if (localMachine == null)
-                return 0;
-            if (localMachine.GetValue("~MHz") == null)
-                return 0;
-            // The direct cast assumes the registry value is stored as a DWORD.
-            return (int) localMachine.GetValue("~MHz");
+                RegistryKeyPermissionCheck.ReadSubTree))
+            {
+                if (localMachine == null)
+                    return 0;
+                if (localMachine.GetValue("~MHz") == null)
+                    return 0;
+                // The direct cast assumes the registry value is stored as a DWORD.
+                return (int) localMachine.GetValue("~MHz");
+            }
         }
 
         public static int TotalRam()
         {
-            var win32Instance = new ManagementClass("Win32_ComputerSystem");
+            using (var win32Instance = new ManagementClass("Win32_ComputerSystem"))
+            using (var instances = win32Instance.GetInstances())
             // TotalPhysicalMemory in bytes becomes MiB; 0 when no instance is found.
-            return ( from ManagementObject item in win32Instance.GetInstances()
+            return ( from ManagementObject item in instances
             select Convert.ToInt32(Math.Round(Convert.ToDouble(item.Properties["TotalPhysicalMemory"].Value)/1048576,2))).FirstOrDefault();
         }
 
         public static string SoundCardName()
         {
-            var searcher = new ManagementObjectSearcher("Select ProductName from Win32_SoundDevice");
-            return (from ManagementObject mo in searcher.Get()
+            using (var searcher = new ManagementObjectSearcher("Select ProductName from Win32_SoundDevice"))
+            using (var results = searcher.Get())
+            return (from ManagementObject mo in results
                 from property in mo.Properties.Cast<PropertyData>()
                 where property.Name == "ProductName"
                 select property.Value.ToString()).FirstOrDefault();

@@ -313,7 +313,7 @@ namespace RG.ControlIO.Nodes
         /// <summary>
         /// Handles plugin entries from older files. Unlike AllocatePluginNode, it runs the legacy
         /// name conversion before registering the node. Whatever FixPluginNodes leaves in the
-        /// variable, whether a replacement or null, is what gets added and returned.
+        /// variable, whether a replacement or null, is what gets returned; only a node is added.
         /// </summary>
         private BaseNodeData AllocateOldPluginNode(string id, XElement xe)
         {
@@ -323,14 +323,14 @@ namespace RG.ControlIO.Nodes
                     BaseNodeData CustomNode = new InternalCustomNode(_receiver, null, null);
                     FixPluginNodes(xe, ref CustomNode);
 
-                    GlobalVariables.pluginsNodes.Add(CustomNode);
+                    if (CustomNode != null) GlobalVariables.pluginsNodes.Add(CustomNode);
                     return CustomNode;
 
                 case "InternalCustomNodeAsync":
                     BaseNodeData CustomNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
                     FixPluginNodes(xe, ref CustomNodeAsync);
 
-                    GlobalVariables.pluginsNodes.Add(CustomNodeAsync);
+                    if (CustomNodeAsync != null) GlobalVariables.pluginsNodes.Add(CustomNodeAsync);
                     return CustomNodeAsync;
 
                 default:

@@ -95,7 +95,7 @@ namespace RG.ControlIO.UserControls
             Node tonode = Link.ToNode;
             FrameworkElement toport = Link.ToPort;
             Spot tospot = GetToSpot ();
-            Point p1 = fromnode.GetElementPoint (toport, tospot);
+            Point p1 = tonode.GetElementPoint (toport, tospot);
             if (Math.Abs(p0.X - p1.X) > 20 || Math.Abs(p0.Y - p1.Y) > 20 )
             {
                 double c0 = GetEndSegmentLength (fromnode, fromport, fromspot, true);

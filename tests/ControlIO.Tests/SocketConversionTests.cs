@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using ControlIO.Plugins;
+using RG.ControlIO.CommonClasses;
 using RG.ControlIO.Nodes.Plugins;
 using Xunit;
 
@@ -36,12 +39,29 @@ namespace ControlIO.Tests
         }
 
         [Fact]
-        public void TimeSpanSocketKeepsOnlyTheTimeOfDay()
+        public void TimeSpanSocketsCarryWholeDaysAndNegativeSpansAsTicks()
         {
             var socket = new InternalSocketTimeSpanIn { Socket = new SocketTimeSpanInput() };
             socket.WriteDouble(TimeSpan.FromDays(1.5).Ticks);
-            Assert.Equal(TimeSpan.FromHours(12), socket.Socket.Value);
-            Assert.Equal((double)TimeSpan.FromHours(12).Ticks, socket.ReadDouble());
+            Assert.Equal(TimeSpan.FromDays(1.5), socket.Socket.Value);
+            Assert.Equal((double)TimeSpan.FromDays(1.5).Ticks, socket.ReadDouble());
+            var output = new InternalSocketTimeSpanOut { Socket = new SocketTimeSpanOutput() };
+            output.WriteDouble(TimeSpan.FromHours(-2).Ticks);
+            Assert.Equal(TimeSpan.FromHours(-2), output.Socket.Value);
+        }
+
+        [Fact]
+        public void PortListRefreshesAChangedSocketAndForgetsTheSocketsItClears()
+        {
+            var ports = new ItemChangeObservableCollection<InternalSocket>();
+            var socket = new InternalSocketBitIn();
+            ports.Add(socket);
+            var actions = new List<NotifyCollectionChangedAction>();
+            ports.CollectionChanged += (sender, e) => actions.Add(e.Action);
+            socket.Color = "Red";
+            ports.Clear();
+            socket.Color = "Blue";
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Replace, NotifyCollectionChangedAction.Reset }, actions);
         }
     }
 }

@@ -84,11 +84,12 @@ namespace RG.ControlIO.Nodes.Plugins
                 List<object> result = e.Result as List<object>;
 
                 // The indexes must match the Add order in LoadPluginsOperation. A mismatched cast
-                // yields null instead of throwing.
+                // yields null instead of throwing. The plug-in tree reads its modules, the
+                // categories, from assembliesOfPluginsList.
                 GlobalVariables.assemblies = result[0] as ICollection<Assembly>;
                 GlobalVariables.pluginsList = result[1] as Dictionary<string, PluginInfo>;
                 GlobalVariables.assembliesOfPluginsList = result[2] as List<string>;
-                GlobalVariables.categoriesOfPluginsList = result[3] as List<string>;
+                GlobalVariables.categoriesOfPluginsList = result[2] as List<string>;
                 ICollection<PluginTreeItemId> pluginInfo = result[4] as ICollection<PluginTreeItemId>;
 
                 var args = new PluginsLoadedEventArgs();
@@ -218,12 +219,13 @@ namespace RG.ControlIO.Nodes.Plugins
                 catch (Exception ex)
                 {
                     // A file that is not a .NET assembly is expected in a recursive *.dll search
-                    // and is skipped without a report.
+                    // and is skipped without a report; any other failure is reported.
                     if (ex.HResult == -2146234344)//bad file format, not a .Net assembly
                         continue;
                     else
                     {
                         var currFile = file.Substring(Path.GetFullPath(path).Length);
+                        bw.ReportProgress(0, currFile + "...Failed: " + ex.Message);
                     }
                 }
             }

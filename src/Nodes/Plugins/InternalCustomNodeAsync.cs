@@ -215,11 +215,12 @@ namespace RG.ControlIO.Nodes.Plugins
 
     private void StartAsync()
     {
-      // Each start gets its own token, so a stopped loop cannot be resumed.
-      sourceCancel = new CancellationTokenSource();
+      // Each start gets its own token, so a stopped loop cannot be resumed. The loop is handed
+      // its own source, so a later start cannot replace the one it watches.
+      CancellationTokenSource source = sourceCancel = new CancellationTokenSource();
       try
       {
-        Task.Factory.StartNew(new Action(UpdateAsync), sourceCancel.Token);
+        Task.Factory.StartNew(() => UpdateAsync(source), source.Token);
       }
       catch (OperationCanceledException)
       {
@@ -230,7 +231,7 @@ namespace RG.ControlIO.Nodes.Plugins
       }
     }
 
-    private void UpdateAsync()
+    private void UpdateAsync(CancellationTokenSource sourceCancel)
     {
       // The culture is captured once, from the thread that first touches this type, and applied to
       // the worker thread so the plugin formats and parses numbers the same way as the UI thread.
@@ -251,8 +252,22 @@ namespace RG.ControlIO.Nodes.Plugins
         sw.Stop();
         timeSinceLastCall = sw.ElapsedMilliseconds;
         sw.Restart();
+        // A throwing update is logged and ends the loop; a loop not yet stopped clears IsRunning,
+        // so Start can run it again.
         if (customNodeAsync.IsRunning)
-          customNodeAsync.UpdateAsync(timeSinceLastCall);
+        {
+          try
+          {
+            customNodeAsync.UpdateAsync(timeSinceLastCall);
+          }
+          catch (Exception ex)
+          {
+            if (!sourceCancel.IsCancellationRequested)
+              customNodeAsync.IsRunning = false;
+            _receiver.WriteLoggerError(string.Format(Resources.Error_Plugins_Update, (object)ex.Message), ex);
+            return;
+          }
+        }
         // The wait covers only what is left of the period after the plugin's own work. For
         // example, a rate of 50 ms and an update that took 12 ms gives a 38 ms wait. If the update
         // takes the whole period or longer, the next call follows at once.
@@ -281,8 +296,8 @@ namespace RG.ControlIO.Nodes.Plugins
 
     public override void ExitNode(bool isApplicationExit = false)
     {
-      customNodeAsync.Destroy();
       Stop();
+      customNodeAsync.Destroy();
       GlobalVariables.pluginsNodes.Remove(this);
     }
 

@@ -44,10 +44,9 @@ namespace RG.ControlIO.Nodes.Plugins
         {
             try
             {
-                // Only the time of day is kept. For example, 1.5 days of ticks (1296000000000)
-                // becomes 12:00:00. A negative value or one past DateTime.MaxValue throws, and the
-                // throw is logged below.
-                this.Value = new DateTime((long)value).TimeOfDay;
+                // The ticks are taken whole, so 1.5 days of ticks (1296000000000) stays 1.12:00:00
+                // and a negative span stays negative.
+                this.Value = new TimeSpan((long)value);
             }
             catch (Exception ex)
             {
@@ -63,8 +62,7 @@ namespace RG.ControlIO.Nodes.Plugins
         /// </returns>
         public override double ReadDouble()
         {
-            // A tick count fits in a double exactly only up to 2^53, but a time of day stays well
-            // under that.
+            // A tick count fits in a double exactly only up to 2^53, about 28 years.
             return this.Value.Ticks;
         }
     }

@@ -44,9 +44,8 @@ namespace RG.ControlIO.Nodes.Plugins
         {
             try
             {
-                // The ticks are read as a DateTime and reduced to the time of day, so whole days
-                // are dropped. Out-of-range ticks throw, and the throw is logged below.
-                this.Value = new DateTime((long)value).TimeOfDay;
+                // The ticks are taken whole, so whole days and negative spans are kept.
+                this.Value = new TimeSpan((long)value);
             }
             catch (Exception ex)
             {

@@ -30,10 +30,11 @@ namespace RG.ControlIO.Nodes.Utilities
                 hasInputs = true;
                 
                 // Runs only on a false-to-true change: a sequence like false, true, true fires
-                // once.
-                if (!previousInputState & value)
-                    _receiver.resetDiagramCommand.Execute(null);
+                // once. The state is kept before the command runs, so a throwing reset fires once too.
+                bool risingEdge = !previousInputState & value;
                 previousInputState = value;
+                if (risingEdge)
+                    _receiver.resetDiagramCommand.Execute(null);
             }
             catch(Exception ex)
             {

@@ -31,6 +31,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldValue, value);
                 }
             }
@@ -79,7 +82,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     {
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Input, NodeType, _Address);
                     }
-                    RaisePropertyChanged("Address", oldValue, value);
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -109,7 +112,6 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
 
             //Important: Update node description.
             Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Input);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
         

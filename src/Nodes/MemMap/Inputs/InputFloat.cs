@@ -37,6 +37,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     // raise PropertyChangeEvent with the new value
                     RaisePropertyChanged("Memory", oldValue, value);
                 }               
@@ -105,7 +108,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     }
 
                     // raise PropertyChangeEvent
-                    RaisePropertyChanged("Address", oldValue, value);
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -135,10 +138,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 Address = -1;
             }
 
-            // Memory is fetched again from the final address and watched, so later renames of the
-            // slot update the description.
+            // Memory is fetched again from the final address; its setter watches it, so later
+            // renames of the slot update the description.
             Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Input);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
         #endregion ########## Constructors and Destructors

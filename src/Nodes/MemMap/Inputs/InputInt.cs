@@ -38,6 +38,9 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     // raise PropertyChangeEvent with the new value
                     RaisePropertyChanged("Memory", oldValue, value);
                 }               
@@ -102,7 +105,7 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
                     }
 
                     // raise PropertyChangeEvent
-                    RaisePropertyChanged("Address", oldValue, value);
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -134,7 +137,6 @@ namespace RG.ControlIO.Nodes.MemMap.Inputs
             // Memory is fetched again and watched so that renames of the slot update the
             // description.
             Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Input);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
         #endregion ########## Constructors and Destructors

@@ -46,6 +46,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 if (oldVal != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldVal != null) oldVal.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldVal, value);
                 }
             }
@@ -104,9 +107,8 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         Utils.AddMemoryAddressReservedForControlIO((MemoryType)MemoryType.Internal, NodeType, _Address);
                     }
 
-                    // Raised with the requested value, which is still -1 when the map chose the
-                    // address.
-                    RaisePropertyChanged("Address", oldVal, value);
+                    // Raised with the stored address, which replaces -1 when the map chose it.
+                    RaisePropertyChanged("Address", oldVal, _Address);
                 }
             }
         }
@@ -133,8 +135,6 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
             // Fetches the cell again by the address the setter settled on.
             Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Internal);
-            // Keeps the node's description in step when the cell is renamed elsewhere.
-            Memory.PropertyChanged += Memory_PropertyChanged;
 
             NodeDescription = Memory.Name;
         }
@@ -215,13 +215,12 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
         /// </summary>
         public override void ExitNode(bool isApplicationExit = false)
         {
-            // The cell is reset before release, so it goes back to the default even when other
-            // nodes still use it.
-            ResetNode();
+            // Only the last node on the cell resets it before release, so the others keep their
+            // value.
             if (Utils.IsUniqueMemMapNode<InternalMemoryBit>(_receiver, this))
             {
-                // Looked up by address because the cell held in the Memory property may differ
-                // from the one the handler was attached to.
+                ResetNode();
+                // Looked up by address, the cell the Memory property and its handler are bound to.
                 MemoryBit _Memory = MemoryMap.Instance.GetBit(_Address, MemoryType.Internal);
                 _Memory.PropertyChanged -= Memory_PropertyChanged;
                 // Clearing the name frees the cell for the next node that binds to it.

@@ -33,9 +33,8 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 Address = -1;             // Set default
             }
 
-            // The handler must be attached so that renaming the memory updates NodeDescription.
+            // The Memory setter attaches the handler, so renaming the memory updates NodeDescription.
             Memory = MemoryMap.Instance.GetDateTime(Address, MemoryType.Internal);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
         #endregion
@@ -65,6 +64,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 if (oldValue != value)
                 {
                     _Memory = value; RaisePropertyChanged("Memory", oldValue, value);
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                 }
             }
         }
@@ -127,9 +129,8 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     {
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
-                    // The event reports the requested value, which for -1 differs from the address
-                    // actually stored.
-                    RaisePropertyChanged("Address", oldValue, value);
+                    // The event reports the address actually stored, also when -1 was asked for.
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -197,14 +198,12 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
         public override void ExitNode(bool isApplicationExit = false)
         {
-            // The cell is reset before it is released, so a node that is removed leaves the
-            // default value behind.
-            ResetNode();
-
+            // The last node on the cell resets it before it is released, so a node that is removed
+            // while others share the cell leaves their value alone.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
-                // The handler is removed from the cell at _Address. If Memory points somewhere
-                // else, its handler stays attached.
+                ResetNode();
+                // The handler is removed from the cell at _Address, the cell Memory is bound to.
                 MemoryDateTime memory = MemoryMap.Instance.GetDateTime(_Address, MemoryType.Internal);
                 memory.PropertyChanged -= Memory_PropertyChanged;
                 memory.Name = null;

@@ -44,6 +44,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 if (oldVal != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldVal != null) oldVal.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldVal, value);
                 }
             }
@@ -96,7 +99,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
-                    RaisePropertyChanged("Address", oldVal, value);
+                    RaisePropertyChanged("Address", oldVal, _Address);
                 }
             }
         }
@@ -122,8 +125,6 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             }
 
             Memory = MemoryMap.Instance.GetInt(this.Address, MemoryType.Internal);
-            // Follows renames of the cell so the description stays in step.
-            Memory.PropertyChanged += Memory_PropertyChanged;
 
             NodeDescription = Memory.Name;
         }
@@ -176,10 +177,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
         /// </summary>
         public override void ExitNode(bool isApplicationExit = false)
         {
-            // Resets the shared cell even when other nodes still use it.
-            ResetNode();
+            // Only the last node on the cell resets it, so the others keep their value.
             if (Utils.IsUniqueMemMapNode<InternalMemoryInt>(_receiver, this))
             {
+                ResetNode();
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
                 MemoryInt _Memory = MemoryMap.Instance.GetInt(_Address, MemoryType.Internal);

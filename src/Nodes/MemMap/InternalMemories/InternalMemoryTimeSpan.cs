@@ -45,6 +45,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 if (oldVal != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldVal != null) oldVal.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldVal, value);
                 }
             }
@@ -97,7 +100,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
-                    RaisePropertyChanged("Address", oldVal, value);
+                    RaisePropertyChanged("Address", oldVal, _Address);
                 }
             }
         }
@@ -140,8 +143,6 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             }
 
             Memory = MemoryMap.Instance.GetTimeSpan(Address, MemoryType.Internal);
-            // Follows renames of the cell so the description stays in step.
-            Memory.PropertyChanged += Memory_PropertyChanged;
 
             NodeDescription = Memory.Name;
         }
@@ -154,9 +155,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             try
             {
                 hasInputs = true;
-                // The double is read as ticks and only the time of day is kept, so a value of one
-                // day plus one hour stores 01:00:00; negative ticks throw and are logged.
-                OutputValue = new DateTime((long)value).TimeOfDay;
+                // The double is read as ticks and taken whole, so a value of one day plus one hour
+                // stores 1.01:00:00 and negative ticks store a negative span.
+                OutputValue = new TimeSpan((long)value);
                 Memory.Value = OutputValue;
             }
             catch (Exception ex)
@@ -183,9 +184,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
 
             TimeSpan popUpValue = OutputValue;
 
-            // The "c" format begins with hh:mm:ss, and time of day is under a day, so the first 8
-            // characters drop only the fraction, e.g. 13:05:09.5 shows as 13:05:09.
-            NodeValue = popUpValue.ToString("c").Substring(0, 8);
+            // The fraction of a second is dropped before the "c" format, e.g. 13:05:09.5 shows as
+            // 13:05:09 and a span of a day or more keeps its days, as 1.13:05:09.
+            NodeValue = new TimeSpan(popUpValue.Ticks - popUpValue.Ticks % TimeSpan.TicksPerSecond).ToString("c");
         }
 
         private void Memory_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -201,10 +202,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
         /// </summary>
         public override void ExitNode(bool isApplicationExit = false)
         {
-            // Resets the shared cell even when other nodes still use it.
-            ResetNode();
+            // Only the last node on the cell resets it, so the others keep their value.
             if (Utils.IsUniqueMemMapNode<InternalMemoryTimeSpan>(_receiver, this))
             {
+                ResetNode();
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
                 MemoryTimeSpan _Memory = MemoryMap.Instance.GetTimeSpan(_Address, MemoryType.Internal);

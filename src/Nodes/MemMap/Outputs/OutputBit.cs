@@ -48,6 +48,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldValue, value);
                 }
             }
@@ -104,9 +107,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     {
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
-                    // The notice carries the requested value, which can be -1 even though _Address
-                    // now holds the real address.
-                    RaisePropertyChanged("Address", oldValue, value);
+                    // The notice carries the real address held in _Address, even when -1 was asked
+                    // for.
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -139,9 +142,6 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
             //Important: Update node description.
             Memory = MemoryMap.Instance.GetBit(Address, MemoryType.Output);
-            // This keeps the node description in step when the bit is renamed from outside the
-            // diagram.
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
 
@@ -214,14 +214,12 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
         public override void ExitNode(bool isApplicationExit = false)
         {
-            // The bit is reset even when other nodes still share it.
-            ResetNode();
-
-            // The name and reservation are only released for the last node on this address; the
-            // node is always dropped from the node list so that undoing a delete can add it back
-            // cleanly.
+            // The bit, its name and reservation are only reset for the last node on this address;
+            // the node is always dropped from the node list so that undoing a delete can add it
+            // back cleanly.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
+                ResetNode();
                 var memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.Output);
                 if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                 {

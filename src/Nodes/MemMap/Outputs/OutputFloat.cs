@@ -45,6 +45,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldValue, value);
                 }
             }
@@ -92,7 +95,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     {
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
-                    RaisePropertyChanged("Address", oldValue, value);
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -125,7 +128,6 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
             //Important: Update node description.
             Memory = MemoryMap.Instance.GetFloat(Address, MemoryType.Output);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
         
@@ -178,11 +180,10 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
         public override void ExitNode(bool isApplicationExit = false)
         {
-            ResetNode();
-
-            // Only the last node on this address clears its name and reservation.
+            // Only the last node on this address resets it and clears its name and reservation.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
+                ResetNode();
 
                 var memoryFloat = MemoryMap.Instance.GetFloat(_Address, MemoryType.Output);
                 if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))

@@ -44,6 +44,9 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                 if (oldValue != value)
                 {
                     _Memory = value;
+                    // The rename handler follows the bound cell.
+                    if (oldValue != null) oldValue.PropertyChanged -= Memory_PropertyChanged;
+                    value.PropertyChanged += Memory_PropertyChanged;
                     RaisePropertyChanged("Memory", oldValue, value);
                 }
             }
@@ -91,7 +94,7 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
                     {
                         Utils.AddMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address);
                     }
-                    RaisePropertyChanged("Address", oldValue, value);
+                    RaisePropertyChanged("Address", oldValue, _Address);
                 }
             }
         }
@@ -122,7 +125,6 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
             //Important: Update node description.
             Memory = MemoryMap.Instance.GetInt(Address, MemoryType.Output);
-            Memory.PropertyChanged += Memory_PropertyChanged;
             NodeDescription = Memory.Name;
         }
 
@@ -176,11 +178,10 @@ namespace RG.ControlIO.Nodes.MemMap.Outputs
 
         public override void ExitNode(bool isApplicationExit = false)
         {
-            ResetNode();
-
-            // Name and reservation are released only by the last node on the address.
+            // Value, name and reservation are released only by the last node on the address.
             if (Utils.IsUniqueMemMapNode(_receiver, this))
             {
+                ResetNode();
                 var memoryInt = MemoryMap.Instance.GetInt(_Address, MemoryType.Output);
                 if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Output, NodeType, _Address))
                 {
