@@ -7,9 +7,9 @@ using System.Windows.Media;
 namespace RG.ControlIO.UserControls
 {
     /// <summary>
-    /// Replaces the standard ScrollBar of HtmlPanelReplaced class in order to use the application style
+    /// Replaces the standard ScrollBar of HtmlPanel class in order to use the application style
     /// </summary>
-    public class DocumentationPanel : HtmlPanelReplaced
+    public class DocumentationPanel : HtmlPanel
     {
         #region Properties
 

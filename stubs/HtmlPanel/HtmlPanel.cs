@@ -1,4 +1,4 @@
-// Stand-in for the HTML panel that DocumentationPanel derives from (HtmlPanelReplaced): no HTML renderer is rebuilt, the text is shown plain.
+// Stand-in for HtmlPanel, the HTML renderer's panel that DocumentationPanel derives from: no HTML renderer is rebuilt, the text is shown plain.
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -15,19 +15,19 @@ namespace RG.ControlIO.UserControls
     /// border; a vertical bar right of it and a horizontal bar below it show when the text does
     /// not fit and scroll it.
     /// </summary>
-    public class HtmlPanelReplaced : Control
+    public class HtmlPanel : Control
     {
         /// <summary>
         /// Registers Text, the documentation to show (HTML or plain text).
         /// </summary>
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text", typeof(string), typeof(HtmlPanelReplaced), new PropertyMetadata(null, OnTextChanged));
+            DependencyProperty.Register("Text", typeof(string), typeof(HtmlPanel), new PropertyMetadata(null, OnTextChanged));
 
         protected ScrollBar _horizontalScrollBar;
         protected ScrollBar _verticalScrollBar;
         private readonly TextBlock _textBlock = new TextBlock();
 
-        public HtmlPanelReplaced()
+        public HtmlPanel()
         {
             _horizontalScrollBar = new ScrollBar { Orientation = Orientation.Horizontal, Height = SystemParameters.HorizontalScrollBarHeight, Visibility = Visibility.Collapsed };
             _verticalScrollBar = new ScrollBar { Orientation = Orientation.Vertical, Width = SystemParameters.VerticalScrollBarWidth, Visibility = Visibility.Collapsed };
@@ -129,7 +129,7 @@ namespace RG.ControlIO.UserControls
 
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var panel = (HtmlPanelReplaced)d;
+            var panel = (HtmlPanel)d;
             string text = (string)e.NewValue ?? string.Empty;
             text = Regex.Replace(text, @"<br\s*/?>|</(p|div|li|h[1-6]|tr)>", "\n", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "<[^>]*>", string.Empty);
