@@ -98,8 +98,8 @@ namespace RG.ControlIO {
             bool addModule;
 
             // Add Categories
-            foreach (string assemblyFileName in GlobalVariables.assembliesOfPluginsList) {
-                PluginsTreeItem currentPlugin = new PluginsTreeItem(assemblyFileName);
+            foreach (string categoryName in GlobalVariables.assembliesOfPluginsList) {
+                PluginsTreeItem currentPlugin = new PluginsTreeItem(categoryName);
                 currentPlugin.IsNode = false;
                 addModule = true;
 
@@ -112,7 +112,7 @@ namespace RG.ControlIO {
                                                                            pluginInfo.CustomNodeID)) {
                         // Add module in the plugins tree structure if this
                         // module has at least 1 node that is not blacklisted.
-                        if (addModule && assemblyFileName == pluginInfo.CategoryAttrib) {
+                        if (addModule && categoryName == pluginInfo.CategoryAttrib) {
                             pluginTreeItems.Add(currentPlugin);
 
                             addModule = false;
@@ -120,7 +120,7 @@ namespace RG.ControlIO {
                             // under two modules stay separate.
                             moduleSubcategory = new Dictionary<string, PluginsTreeItem>();
                         }
-                        if (pluginInfo.SubCategoryAttrib != null && assemblyFileName == pluginInfo.CategoryAttrib) {
+                        if (pluginInfo.SubCategoryAttrib != null && categoryName == pluginInfo.CategoryAttrib) {
                             if (moduleSubcategory.ContainsKey(pluginInfo.SubCategoryAttrib) == false) {
                                 // We create the Subcategory
                                 PluginsTreeItem currentSubCategory =
@@ -171,7 +171,7 @@ namespace RG.ControlIO {
                         }
                         // The Module is directly connected to the node
                         else {
-                            if (assemblyFileName == pluginInfo.CategoryAttrib) {
+                            if (categoryName == pluginInfo.CategoryAttrib) {
                                 if (pluginInfo.NodeInstance == null && pluginInfo.NodeInstanceAsync == null) {
                                     WriteLoggerInfo(string.Format (Properties.Resources.Error_Creating_Plugin, pluginInfo.NodeNameAttrib,
                                         pluginInfo.AssemblyFileName));
@@ -217,13 +217,11 @@ namespace RG.ControlIO {
                             loopName = assembly.FullName;
                             loopName = loopName.Substring(0, loopName.IndexOf(",", 0));
                             if(loopName.ToUpper() == assemblyName.ToUpper()) {
-                                foreach(Type classInstance in assembly.GetTypes()) {
-                                    if(!classInstance.IsInterface && !classInstance.IsAbstract) {
-                                        if(classInstance.FullName.ToUpper() == nodeID.ToUpper()) {
+                                foreach(Type type in assembly.GetTypes()) {
+                                    if(!type.IsInterface && !type.IsAbstract) {
+                                        if(type.FullName.ToUpper() == nodeID.ToUpper()) {
                                             // We need to create a WPF_node that contains this plugin accordinly.
-                                            CustomNode instance =
-                                                (CustomNode)Activator.CreateInstance(classInstance);
-                                            return instance;
+                                            return (CustomNode)Activator.CreateInstance(type);
                                         }
                                     }
                                 }
@@ -260,13 +258,11 @@ namespace RG.ControlIO {
                             loopName = assembly.FullName;
                             loopName = loopName.Substring(0, loopName.IndexOf(",", 0));
                             if(loopName.ToUpper() == assemblyName.ToUpper()) {
-                                foreach(Type classInstance in assembly.GetTypes()) {
-                                    if(!classInstance.IsInterface && !classInstance.IsAbstract) {
-                                        if(classInstance.FullName.ToUpper() == nodeID.ToUpper()) {
+                                foreach(Type type in assembly.GetTypes()) {
+                                    if(!type.IsInterface && !type.IsAbstract) {
+                                        if(type.FullName.ToUpper() == nodeID.ToUpper()) {
                                             // We need to create a WPF_node that contains this plugin accordinly.
-                                            CustomNodeAsync instance =
-                                                (CustomNodeAsync)Activator.CreateInstance(classInstance);
-                                            return instance;
+                                            return (CustomNodeAsync)Activator.CreateInstance(type);
                                         }
                                     }
                                 }

@@ -26,14 +26,14 @@ namespace RG.ControlIO.Nodes.Plugins
       get => _Title;
       set
       {
-        string title = _Title;
+        string oldTitle = _Title;
         // The stored title carries the instance suffix, so a plain name never equals it and always
         // goes through.
-        if (!(title != value))
+        if (oldTitle == value)
           return;
         // For example, "Pump" on instance 2 is stored as "Pump (2)".
-        _Title = string.Format("{0} ({1})", (object) value, (object) instanceNumber);
-        RaisePropertyChanged(nameof(Title), title, value);
+        _Title = string.Format("{0} ({1})", value, instanceNumber);
+        RaisePropertyChanged(nameof(Title), oldTitle, value);
       }
     }
 
@@ -62,7 +62,7 @@ namespace RG.ControlIO.Nodes.Plugins
       }
       catch (Exception ex)
       {
-        _receiver.WriteLoggerInfo(string.Format(Resources.Error_Creating_Plugin_With_Exception, (object)Utils.GetPluginClassName(customNodeAsync), (object)Utils.GetAssemblyFileName(customNodeAsync), (object)ex.Message));
+        _receiver.WriteLoggerInfo(string.Format(Resources.Error_Creating_Plugin_With_Exception, Utils.GetPluginClassName(customNodeAsync), Utils.GetAssemblyFileName(customNodeAsync), ex.Message));
       }
     }
 
@@ -159,7 +159,7 @@ namespace RG.ControlIO.Nodes.Plugins
         }
         catch (Exception ex)
         {
-          SetNodeToFaultStatus(ex, string.Format(Resources.Error_Plugins_Update, (object)ex.Message));
+          SetNodeToFaultStatus(ex, string.Format(Resources.Error_Plugins_Update, ex.Message));
         }
       }
 
@@ -191,7 +191,7 @@ namespace RG.ControlIO.Nodes.Plugins
         return;
 
       customNodeAsync.IsRunning = true;
-      _receiver.WriteLoggerInfo(string.Format(Resources.InternalCustomNodeAsync_Start, (object)Title));
+      _receiver.WriteLoggerInfo(string.Format(Resources.InternalCustomNodeAsync_Start, Title));
       StartAsync();
     }
 
@@ -202,7 +202,7 @@ namespace RG.ControlIO.Nodes.Plugins
         // Cancels at most once, but IsRunning is cleared on every call.
         if (sourceCancel != null && !sourceCancel.IsCancellationRequested && customNodeAsync.IsRunning)
         {
-          _receiver.WriteLoggerInfo(string.Format(Resources.InternalCustomNodeAsync_Stop, (object)Title));
+          _receiver.WriteLoggerInfo(string.Format(Resources.InternalCustomNodeAsync_Stop, Title));
           sourceCancel.Cancel();
         }
         customNodeAsync.IsRunning = false;
@@ -264,7 +264,7 @@ namespace RG.ControlIO.Nodes.Plugins
           {
             if (!sourceCancel.IsCancellationRequested)
               customNodeAsync.IsRunning = false;
-            _receiver.WriteLoggerError(string.Format(Resources.Error_Plugins_Update, (object)ex.Message), ex);
+            _receiver.WriteLoggerError(string.Format(Resources.Error_Plugins_Update, ex.Message), ex);
             return;
           }
         }
@@ -306,31 +306,31 @@ namespace RG.ControlIO.Nodes.Plugins
     public override System.Xml.Linq.XElement MakeXElement(System.Xml.Linq.XName n)
     {
       System.Xml.Linq.XElement xelement = base.MakeXElement(n);
-      xelement.Add((object)Northwoods.GoXam.Model.XHelper.Attribute((System.Xml.Linq.XName)"NodeType", NodeType, ""));
-      xelement.Add((object)Northwoods.GoXam.Model.XHelper.Attribute((System.Xml.Linq.XName)"NodeName", NodeName, ""));
-      xelement.Add((object)Northwoods.GoXam.Model.XHelper.Attribute((System.Xml.Linq.XName)"NodeDescription", NodeDescription, ""));
+      xelement.Add(Northwoods.GoXam.Model.XHelper.Attribute("NodeType", NodeType, ""));
+      xelement.Add(Northwoods.GoXam.Model.XHelper.Attribute("NodeName", NodeName, ""));
+      xelement.Add(Northwoods.GoXam.Model.XHelper.Attribute("NodeDescription", NodeDescription, ""));
       // AssemblyName is written only for plugins found in pluginsList. NodeID is always written.
       if (GlobalVariables.pluginsList.ContainsKey(Utils.GetPluginClassFull(customNodeAsync)))
-        xelement.Add((object)Northwoods.GoXam.Model.XHelper.Attribute((System.Xml.Linq.XName)"AssemblyName", Utils.GetAssemblyFileName(customNodeAsync), ""));
-      xelement.Add((object)Northwoods.GoXam.Model.XHelper.Attribute((System.Xml.Linq.XName)"NodeID", Utils.GetPluginClassFull(customNodeAsync), ""));
+        xelement.Add(Northwoods.GoXam.Model.XHelper.Attribute("AssemblyName", Utils.GetAssemblyFileName(customNodeAsync), ""));
+      xelement.Add(Northwoods.GoXam.Model.XHelper.Attribute("NodeID", Utils.GetPluginClassFull(customNodeAsync), ""));
       return xelement;
     }
 
     public override void LoadFromXElement(System.Xml.Linq.XElement e)
     {
       base.LoadFromXElement(e);
-      NodeName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeName", e, "");
+      NodeName = Northwoods.GoXam.Model.XHelper.Read("NodeName", e, "");
       // A node whose assembly or ID was set before loading is saved back under the plain
       // custom-node type.
       if (assemblyName == null && nodeID == null)
-        NodeType = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeType", e, "");
+        NodeType = Northwoods.GoXam.Model.XHelper.Read("NodeType", e, "");
       else
         NodeType = "InternalCustomNode";
       if (assemblyName == null)
-        assemblyName = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"AssemblyName", e, "");
+        assemblyName = Northwoods.GoXam.Model.XHelper.Read("AssemblyName", e, "");
       if (nodeID == null)
       {
-        nodeID = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeID", e, "");
+        nodeID = Northwoods.GoXam.Model.XHelper.Read("NodeID", e, "");
         nodeID = GetNodeFullName(assemblyName, nodeID);
       }
       if (assemblyName == null || nodeID == null)
@@ -342,7 +342,7 @@ namespace RG.ControlIO.Nodes.Plugins
         customNodeAsync = _receiver.GetCustomNodeAsync(assemblyName, nodeID);
         if (customNodeAsync == null)
           throw new Exception("The specified node doesn't exist in the plugin.");
-        customNodeAsync.Description = Northwoods.GoXam.Model.XHelper.Read((System.Xml.Linq.XName)"NodeDescription", e, "");
+        customNodeAsync.Description = Northwoods.GoXam.Model.XHelper.Read("NodeDescription", e, "");
         customNodeAsync.StartProperty = new CustomNodeAsync.StartHandler(Start);
         customNodeAsync.StopProperty = new CustomNodeAsync.StopHandler(Stop);
         InitializePluginNode(customNodeAsync);
@@ -354,7 +354,7 @@ namespace RG.ControlIO.Nodes.Plugins
         loadingHasFailed = true;
         GlobalVariables.pluginsNodes.Remove(this);
         ControlIO.Instance.allPluginNodesLoadedSuccessfully = false;
-        _receiver.WriteLoggerError(string.Format(Resources.Error_Loading_Plugin, (object)ControlIO.Instance.requestedOpenFile, (object)assemblyName, (object)nodeID, (object)ex.Message), ex);
+        _receiver.WriteLoggerError(string.Format(Resources.Error_Loading_Plugin, ControlIO.Instance.requestedOpenFile, assemblyName, nodeID, ex.Message), ex);
       }
     }
 

@@ -20,7 +20,7 @@ namespace RG.ControlIO.Nodes.Plugins
             get { return _Color; }
             // PropertyChanged fires only when the new string differs, so setting the same value
             // again notifies nobody.
-            set { if (_Color != value) { string oldColor = _Color; _Color = value; NotifyPropertyChanged("Color"); } }
+            set { if (_Color != value) { _Color = value; NotifyPropertyChanged("Color"); } }
         }
 
         private string  _Side;
@@ -31,7 +31,6 @@ namespace RG.ControlIO.Nodes.Plugins
             {
                 if (_Side != value)
                 {
-                    string oldSide = _Side;
                     _Side = value;
                     NotifyPropertyChanged("Side");
                 }
@@ -45,7 +44,6 @@ namespace RG.ControlIO.Nodes.Plugins
             {
                 if (_Index != value)
                 {
-                    int oldIndex = _Index;
                     _Index = value;
                     NotifyPropertyChanged("Index");
                 }
@@ -60,7 +58,6 @@ namespace RG.ControlIO.Nodes.Plugins
             {
                 if (_Type != value)
                 {
-                    string oldType = _Type;
                     _Type = value;
                     NotifyPropertyChanged("Type");
                 }
@@ -134,7 +131,7 @@ namespace RG.ControlIO.Nodes.Plugins
         /// The copy is shallow, so it shares BaseSocket with this socket and keeps the same
         /// PropertyChanged subscribers.
         /// </summary>
-        public                  object           Clone() { return this.MemberwiseClone() as InternalSocket; }
+        public                  object           Clone() { return this.MemberwiseClone(); }
         public event            PropertyChangedEventHandler PropertyChanged;
         public          void    NotifyPropertyChanged(string propertyName) { if (PropertyChanged != null) { PropertyChanged(this, new PropertyChangedEventArgs(propertyName)); } }
 

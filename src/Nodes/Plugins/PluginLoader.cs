@@ -238,10 +238,6 @@ namespace RG.ControlIO.Nodes.Plugins
             int i = 0;
             foreach (Assembly assembly in assemblies)
             {
-                // Has the plugin been created ?
-                bool plugin_created = false;
-
-
                 assembly_name = assembly.FullName;
                 assembly_name = assembly_name.Substring(0, assembly_name.IndexOf(",", 0));
 
@@ -319,7 +315,6 @@ namespace RG.ControlIO.Nodes.Plugins
                             plugin_info.NodeNameAttrib != null)
                         {
 
-                            plugin_created = true;
                             try
                             {
                                 // A named type deriving from neither base class is still
@@ -352,7 +347,7 @@ namespace RG.ControlIO.Nodes.Plugins
                             // This takes the text after the last dot, e.g. "A.B.MyNode" becomes
                             // "MyNode". With no dot, LastIndexOf gives -1 and the whole name is
                             // kept.
-                            plugin_info.ClassName = type.FullName.Substring(type.FullName.ToString().LastIndexOf(".") + 1);
+                            plugin_info.ClassName = type.FullName.Substring(type.FullName.LastIndexOf(".") + 1);
 
                             // We need to validate existence of attributes, mostly for altered/hacked plugins.
                             if (Utils.ValidateLoadPlugins(c_name, plugin_info, plugins, out error_message))
