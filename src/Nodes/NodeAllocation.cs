@@ -69,29 +69,29 @@ namespace RG.ControlIO.Nodes
                     return OutputFloat;
 
                 case "InternalMemoryBit":
-                    var MemoryBit = new InternalMemoryBit(_receiver, null);
-                    GlobalVariables.memoryMapNodes.Add(MemoryBit);
-                    return MemoryBit;
+                    var internalMemoryBit = new InternalMemoryBit(_receiver, null);
+                    GlobalVariables.memoryMapNodes.Add(internalMemoryBit);
+                    return internalMemoryBit;
 
                 case "InternalMemoryInt":
-                    var MemoryInt = new InternalMemoryInt(_receiver, null);
-                    GlobalVariables.memoryMapNodes.Add(MemoryInt);
-                    return MemoryInt;
+                    var internalMemoryInt = new InternalMemoryInt(_receiver, null);
+                    GlobalVariables.memoryMapNodes.Add(internalMemoryInt);
+                    return internalMemoryInt;
 
                 case "InternalMemoryFloat":
-                    var MemoryFloat = new InternalMemoryFloat(_receiver, null);
-                    GlobalVariables.memoryMapNodes.Add(MemoryFloat);
-                    return MemoryFloat;
+                    var internalMemoryFloat = new InternalMemoryFloat(_receiver, null);
+                    GlobalVariables.memoryMapNodes.Add(internalMemoryFloat);
+                    return internalMemoryFloat;
 
                 case "InternalMemoryDateTime":
-                    var MemoryDateTime = new InternalMemoryDateTime(_receiver, null);
-                    GlobalVariables.memoryMapNodes.Add(MemoryDateTime);
-                    return MemoryDateTime;
+                    var internalMemoryDateTime = new InternalMemoryDateTime(_receiver, null);
+                    GlobalVariables.memoryMapNodes.Add(internalMemoryDateTime);
+                    return internalMemoryDateTime;
 
                 case "InternalMemoryTimeSpan":
-                    var MemoryTimeSpan = new InternalMemoryTimeSpan(_receiver, null);
-                    GlobalVariables.memoryMapNodes.Add(MemoryTimeSpan);
-                    return MemoryTimeSpan;
+                    var internalMemoryTimeSpan = new InternalMemoryTimeSpan(_receiver, null);
+                    GlobalVariables.memoryMapNodes.Add(internalMemoryTimeSpan);
+                    return internalMemoryTimeSpan;
 
                 default:
                     return null;
@@ -154,9 +154,9 @@ namespace RG.ControlIO.Nodes
             switch (id)
             {
                 case "InternalCustomNode":
-                    var CustomNode = new InternalCustomNode(_receiver, null, null);
-                    GlobalVariables.pluginsNodes.Add(CustomNode);
-                    return CustomNode;
+                    var internalCustomNode = new InternalCustomNode(_receiver, null, null);
+                    GlobalVariables.pluginsNodes.Add(internalCustomNode);
+                    return internalCustomNode;
 
                 case "InternalCustomNodeAsync":
                     var customNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
@@ -176,7 +176,7 @@ namespace RG.ControlIO.Nodes
         {
             BaseNodeData node = null;
             // Throws if the element has no NodeType attribute, because Attribute returns null.
-            String nodeType = xe.Attribute("NodeType").Value.ToString();
+            String nodeType = xe.Attribute("NodeType").Value;
 
             node = AllocateMemMapNode(nodeType);
             if (node != null)
@@ -204,8 +204,8 @@ namespace RG.ControlIO.Nodes
         {
             // A missing attribute gives an empty string, which matches no branch and leaves the
             // node with empty identifiers.
-            var assemblyName = XHelper.Read("AssemblyName", xe, "").ToString().ToUpper();
-            var nodeID = XHelper.Read("NodeID", xe, "").ToString().ToUpper();
+            var assemblyName = XHelper.Read("AssemblyName", xe, "").ToUpper();
+            var nodeID = XHelper.Read("NodeID", xe, "").ToUpper();
 
             if (assemblyName == "KEYBINDINGS")
             {
@@ -304,9 +304,9 @@ namespace RG.ControlIO.Nodes
             }
             if (node as InternalCustomNodeAsync != null)
             {
-                var internalCustomNode = node as InternalCustomNodeAsync;
-                internalCustomNode.nodeID = nodeID;
-                internalCustomNode.assemblyName = assemblyName;
+                var internalCustomNodeAsync = node as InternalCustomNodeAsync;
+                internalCustomNodeAsync.nodeID = nodeID;
+                internalCustomNodeAsync.assemblyName = assemblyName;
             }
         }
 
@@ -320,18 +320,18 @@ namespace RG.ControlIO.Nodes
             switch (id)
             {
                 case "InternalCustomNode":
-                    BaseNodeData CustomNode = new InternalCustomNode(_receiver, null, null);
-                    FixPluginNodes(xe, ref CustomNode);
+                    BaseNodeData internalCustomNode = new InternalCustomNode(_receiver, null, null);
+                    FixPluginNodes(xe, ref internalCustomNode);
 
-                    if (CustomNode != null) GlobalVariables.pluginsNodes.Add(CustomNode);
-                    return CustomNode;
+                    if (internalCustomNode != null) GlobalVariables.pluginsNodes.Add(internalCustomNode);
+                    return internalCustomNode;
 
                 case "InternalCustomNodeAsync":
-                    BaseNodeData CustomNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
-                    FixPluginNodes(xe, ref CustomNodeAsync);
+                    BaseNodeData internalCustomNodeAsync = new InternalCustomNodeAsync(_receiver, null, null);
+                    FixPluginNodes(xe, ref internalCustomNodeAsync);
 
-                    if (CustomNodeAsync != null) GlobalVariables.pluginsNodes.Add(CustomNodeAsync);
-                    return CustomNodeAsync;
+                    if (internalCustomNodeAsync != null) GlobalVariables.pluginsNodes.Add(internalCustomNodeAsync);
+                    return internalCustomNodeAsync;
 
                 default:
                     return null;
@@ -581,7 +581,7 @@ namespace RG.ControlIO.Nodes
         {
             BaseNodeData node = null;
             // Throws if the element has no NodeType attribute.
-            String nodeType = xe.Attribute("NodeType").Value.ToString();
+            String nodeType = xe.Attribute("NodeType").Value;
 
             node = AllocateMemMapNode(nodeType);
             if (node != null)
@@ -610,8 +610,8 @@ namespace RG.ControlIO.Nodes
         /// </summary>
         public BaseLinkData AllocateBaseLinkData(XElement xe)
         {
-            String element = xe.Attribute("NodeType").Value.ToString();
-            if (element == "LinkData")
+            String nodeType = xe.Attribute("NodeType").Value;
+            if (nodeType == "LinkData")
             {
                 return new BaseLinkData();
             }

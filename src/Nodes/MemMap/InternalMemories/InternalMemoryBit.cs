@@ -75,7 +75,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                         // would lose its value and name.
                         if (Utils.IsUniqueMemMapNode<InternalMemoryBit>(_receiver, this))
                         {
-                            if (Utils.IsMemoryAddressReservedForControlIO((MemoryType)MemoryType.Internal, NodeType, _Address))
+                            if (Utils.IsMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address))
                             {
                                 //Reset memory to default value
                                 Memory = MemoryMap.Instance.GetBit(oldVal, MemoryType.Internal);
@@ -104,7 +104,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                     // this node type.
                     if (NodeDescription == string.Empty)
                     {
-                        Utils.AddMemoryAddressReservedForControlIO((MemoryType)MemoryType.Internal, NodeType, _Address);
+                        Utils.AddMemoryAddressReservedForControlIO(MemoryType.Internal, NodeType, _Address);
                     }
 
                     // Raised with the stored address, which replaces -1 when the map chose it.
@@ -154,7 +154,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 // new value.
                 Memory.Value = value;
 
-                InternalSocket port = (InternalSocket)InputPorts[indexTo];
+                InternalSocket port = InputPorts[indexTo];
                 if (value == true)
                 {
                     port.Color = GlobalVariables.NodeDigitalPortONColor;
@@ -183,7 +183,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             }
 
 
-            InternalSocket port = (InternalSocket)OutputPorts[indexFrom];
+            InternalSocket port = OutputPorts[indexFrom];
             if (OutputValue == true)
             {
                 port.Color = GlobalVariables.NodeDigitalPortONColor;
@@ -221,10 +221,10 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
             {
                 ResetNode();
                 // Looked up by address, the cell the Memory property and its handler are bound to.
-                MemoryBit _Memory = MemoryMap.Instance.GetBit(_Address, MemoryType.Internal);
-                _Memory.PropertyChanged -= Memory_PropertyChanged;
+                MemoryBit memoryBit = MemoryMap.Instance.GetBit(_Address, MemoryType.Internal);
+                memoryBit.PropertyChanged -= Memory_PropertyChanged;
                 // Clearing the name frees the cell for the next node that binds to it.
-                _Memory.Name = null;
+                memoryBit.Name = null;
                 MemoryMap.Instance.Update();
             }
             // Removed last, so the uniqueness test above still counts this node.

@@ -184,8 +184,7 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
         {
             // Refreshes OutputValue from memory before it is formatted for display.
             ReadDouble(0);
-            DateTime value = OutputValue;
-            NodeValue = value.ToString("yyyy-MM-dd HH:mm:ss");
+            NodeValue = OutputValue.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         private void Memory_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -183,9 +183,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 ResetNode();
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryFloat _Memory = MemoryMap.Instance.GetFloat(_Address, MemoryType.Internal);
-                _Memory.PropertyChanged -= Memory_PropertyChanged;
-                _Memory.Name = null;
+                MemoryFloat memoryFloat = MemoryMap.Instance.GetFloat(_Address, MemoryType.Internal);
+                memoryFloat.PropertyChanged -= Memory_PropertyChanged;
+                memoryFloat.Name = null;
                 MemoryMap.Instance.Update();
             }
             // Done after the uniqueness check so that check still counts this node.

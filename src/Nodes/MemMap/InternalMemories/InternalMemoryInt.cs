@@ -183,9 +183,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 ResetNode();
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryInt _Memory = MemoryMap.Instance.GetInt(_Address, MemoryType.Internal);
-                _Memory.PropertyChanged -= Memory_PropertyChanged;
-                _Memory.Name = null;
+                MemoryInt memoryInt = MemoryMap.Instance.GetInt(_Address, MemoryType.Internal);
+                memoryInt.PropertyChanged -= Memory_PropertyChanged;
+                memoryInt.Name = null;
                 MemoryMap.Instance.Update();
             }
             // Done after the uniqueness check so that check still counts this node.

@@ -208,9 +208,9 @@ namespace RG.ControlIO.Nodes.MemMap.InternalMemories
                 ResetNode();
                 // Looked up by address so the handler and name are cleared on the cell at the
                 // current address.
-                MemoryTimeSpan _Memory = MemoryMap.Instance.GetTimeSpan(_Address, MemoryType.Internal);
-                _Memory.PropertyChanged -= Memory_PropertyChanged;
-                _Memory.Name = null;
+                MemoryTimeSpan memoryTimeSpan = MemoryMap.Instance.GetTimeSpan(_Address, MemoryType.Internal);
+                memoryTimeSpan.PropertyChanged -= Memory_PropertyChanged;
+                memoryTimeSpan.Name = null;
                 MemoryMap.Instance.Update();
             }
             // Done after the uniqueness check so that check still counts this node.
