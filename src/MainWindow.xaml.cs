@@ -371,7 +371,7 @@ namespace RG.ControlIO {
             externalTimeFactor.Value = 1f;
 
             // Keeps six recent files, with paths shortened to 35 characters in the menu.
-            RecentFileList.MaxNumberOfFiles = 6;
+            RecentFileList.MaxNumberOfFiles = GlobalConstants.RECENTFILESLIST_MAX_NUMBER_SHOWN;
             RecentFileList.MaxPathLength = 35;
             RecentFileList.MenuClick += delegate (object s, Common.RecentFileList.MenuClickEventArgs e) {
                 RecentFilesOpenedClick(e.Filepath);
@@ -381,7 +381,7 @@ namespace RG.ControlIO {
             try {
                 // A failing analytics call is only printed to the console and does not stop
                 // startup.
-                GoogleEvent evento = new GoogleEvent("appmaker.example", "Control IO " + "v1.0.0",
+                GoogleEvent evento = new GoogleEvent("appmaker.example", "Control IO " + GlobalConstants.ProductVersion,
                     "Started", " ", 1);
                 GoogleTracking.FireTrackingEvent(new RequestFactory().BuildRequest(evento));
             }
@@ -402,10 +402,10 @@ namespace RG.ControlIO {
                 (System.Windows.Threading.DispatcherPriority.Background);
             // The logger refreshes at Background priority every 100 ms, so many entries within one
             // cycle cost a single text update.
-            updateLoggerTimer.Interval = TimeSpan.FromMilliseconds(100.0);
+            updateLoggerTimer.Interval = TimeSpan.FromMilliseconds(GlobalConstants.UpdateLoggerTimerInterval);
             updateLoggerTimer.Tick += UpdateLoggerEvent;
             updateLoggerTimer.Start();
-            WriteLoggerInfo(string.Format(Properties.Resources.MainWindow_LaunchApp1, "v1.0.0"));
+            WriteLoggerInfo(string.Format(Properties.Resources.MainWindow_LaunchApp1, GlobalConstants.ProductVersion));
         }
 
         public bool ProcessCommandLineArgs(IList<string> args) {
@@ -467,7 +467,7 @@ namespace RG.ControlIO {
             currentItemsPalletState = ItemPalletState.ItemSelected;
         }
 
-        private void InputsPallet_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
+        private void ItemsPallet_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             // Releasing before the node reached the diagram cancels the drag.
             if((currentItemsPalletState == ItemPalletState.Creating) ||
                 currentItemsPalletState == ItemPalletState.ItemSelected ||
@@ -492,14 +492,14 @@ namespace RG.ControlIO {
         }
 
         private void ItemsPallet_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e) {
-            var treeViewItem = e.Source as TreeView;
-            if(treeViewItem != null) {
-                var node = treeViewItem.SelectedItem as TreeViewItem;
+            var treeView = e.Source as TreeView;
+            if(treeView != null) {
+                var item = treeView.SelectedItem as TreeViewItem;
                 // Category headers cannot be created. The node appears at the last mouse point the
                 // diagram knows.
-                if((e.LeftButton == MouseButtonState.Pressed) && (node != null) && ((string)node.Tag != "Category")) {
+                if((e.LeftButton == MouseButtonState.Pressed) && (item != null) && ((string)item.Tag != "Category")) {
                     currentItemsPalletState = ItemPalletState.CreatingDoubleClick;
-                    currentNode = CreateNode(node.Tag.ToString(), myDiagram.LastMousePointInModel);
+                    currentNode = CreateNode(item.Tag.ToString(), myDiagram.LastMousePointInModel);
                     currentItemsPalletState = ItemPalletState.None;
                 }
             }
@@ -746,7 +746,7 @@ namespace RG.ControlIO {
             // reads them.
             foreach(Node node in myDiagram.Nodes) {
                 if((node.LinksInto.Count() == 0)) {
-                    BaseNodeData data = (node as Part).Data as BaseNodeData;
+                    BaseNodeData data = node.Data as BaseNodeData;
                     if(data != null) {
                         data.Execute();
                     }
@@ -866,7 +866,7 @@ namespace RG.ControlIO {
                 Timer delayTimer = null; delayTimer = new Timer((state) => {
                         autoResetMem.Value = false;
                         delayTimer.Dispose();
-                    }, null, TimeSpan.FromMilliseconds(250.0), TimeSpan.FromMilliseconds(-1));
+                    }, null, TimeSpan.FromMilliseconds(250.0), Timeout.InfiniteTimeSpan);
             }
         }
 
@@ -1054,7 +1054,7 @@ namespace RG.ControlIO {
                         (panningMousePositionRef.X - e.GetPosition(myDiagram).X) * factor,
                         panningDiagramPositionRef.Y + (panningMousePositionRef.Y -
                                                        e.GetPosition(myDiagram).Y) * factor);
-                    myDiagram.Panel.Position = new Point(newPos.X, newPos.Y);
+                    myDiagram.Panel.Position = newPos;
                 }
 
                 // Dynamic Diagram padding (When nodes are out of the boundarie of the current sheet).
@@ -1511,10 +1511,10 @@ namespace RG.ControlIO {
             // Height grows by 22 per tag plus 70, capped at 400. 10 tags give 290, while 16 tags
             // would give 422 and are capped at 400. An empty pallet gets 70.
             if(TagsPallet.Items.Count > 0) {
-                double height = listTagsItems.Count * 22 + 70.0;
-                globalBindingProperties.TagsExpanderHeight = height < 400.0 ? height : 400.0;
+                double height = listTagsItems.Count * 22 + GlobalConstants.MIN_HEIGHT_TAGS_EXPANDER;
+                globalBindingProperties.TagsExpanderHeight = height < GlobalConstants.MAX_HEIGHT_TAGS_EXPANDER ? height : GlobalConstants.MAX_HEIGHT_TAGS_EXPANDER;
             } else {
-                globalBindingProperties.TagsExpanderHeight = 70.0;
+                globalBindingProperties.TagsExpanderHeight = GlobalConstants.MIN_HEIGHT_TAGS_EXPANDER;
             }
         }
 
@@ -1661,7 +1661,7 @@ namespace RG.ControlIO {
             Engine.Memory memory = getMemory();
             // Renaming the memory also updates every node of the same type that points to the same
             // address.
-            memory.Name = descriptionBox.Text.ToString();
+            memory.Name = descriptionBox.Text;
             SetMemMapNodesDescription(nodeType, addressOf, address, memory.Name);
         }
 
@@ -1682,7 +1682,7 @@ namespace RG.ControlIO {
             TextBox descriptionBox = (TextBox)sender;
             // Saves the current text only when the caret is at position 0 at mouse down.
             if(descriptionBox.CaretIndex == 0) {
-                NodeDescriptionFromExternalApp = descriptionBox.Text.ToString();
+                NodeDescriptionFromExternalApp = descriptionBox.Text;
             }
         }
 
@@ -1724,7 +1724,7 @@ namespace RG.ControlIO {
             // for this to line up.
             loggerQueue.Enqueue(entry);
             loggerData.AppendLine(entry);
-            if(loggerQueue.Count > 1000) {
+            if(loggerQueue.Count > GlobalConstants.MaxLineLoggerCount) {
                 string oldest = loggerQueue.Dequeue();
                 loggerData.Remove(0, oldest.Length + 2);
             }
@@ -1757,7 +1757,7 @@ namespace RG.ControlIO {
 
         #region Windows Commands
 
-        private void CommandBinding_CanExecute1(object sender, CanExecuteRoutedEventArgs e) {
+        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
             // The window commands are always enabled.
             e.CanExecute = true;
         }
