@@ -29,13 +29,13 @@ namespace RG.ControlIO.CommonClasses
                 _SeeThrough = value;
                 // The three opacities are computed from this flag and have no setters, so their
                 // change must be raised here for bindings to re-read them.
-                var args = PropertyChanged;
-                if (args != null)
+                var handler = PropertyChanged;
+                if (handler != null)
                 {
-                    args(this, new PropertyChangedEventArgs("SeeThrough"));
-                    args(this, new PropertyChangedEventArgs("TitleBarOpacity"));
-                    args(this, new PropertyChangedEventArgs("MenuOpacity"));
-                    args(this, new PropertyChangedEventArgs("DiagramOpacity"));
+                    handler(this, new PropertyChangedEventArgs("SeeThrough"));
+                    handler(this, new PropertyChangedEventArgs("TitleBarOpacity"));
+                    handler(this, new PropertyChangedEventArgs("MenuOpacity"));
+                    handler(this, new PropertyChangedEventArgs("DiagramOpacity"));
                 }
             }
         }
@@ -48,13 +48,13 @@ namespace RG.ControlIO.CommonClasses
                 if (_UIOpacity == value) return;
                 _UIOpacity = value;
                 // The same derived opacities depend on this value, so they are raised here too.
-                var args = PropertyChanged;
-                if (args != null)
+                var handler = PropertyChanged;
+                if (handler != null)
                 {
-                    args(this, new PropertyChangedEventArgs("UIOpacity"));
-                    args(this, new PropertyChangedEventArgs("TitleBarOpacity"));
-                    args(this, new PropertyChangedEventArgs("MenuOpacity"));
-                    args(this, new PropertyChangedEventArgs("DiagramOpacity"));
+                    handler(this, new PropertyChangedEventArgs("UIOpacity"));
+                    handler(this, new PropertyChangedEventArgs("TitleBarOpacity"));
+                    handler(this, new PropertyChangedEventArgs("MenuOpacity"));
+                    handler(this, new PropertyChangedEventArgs("DiagramOpacity"));
                 }
             }
         }
@@ -105,8 +105,8 @@ namespace RG.ControlIO.CommonClasses
                 // No equality check: every assignment notifies, even with the same value. The
                 // plain setters below follow the same rule.
                 this._ShowOverview = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("ShowOverview"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("ShowOverview"));
             }
         }
 
@@ -116,9 +116,9 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _PluginsPropertiesWindowWidth = value;
-                var args = PropertyChanged;
-                if (args != null)
-                    args(this, new PropertyChangedEventArgs("PluginsPropertiesWindowWidth"));
+                var handler = PropertyChanged;
+                if (handler != null)
+                    handler(this, new PropertyChangedEventArgs("PluginsPropertiesWindowWidth"));
             }
         }
 
@@ -128,9 +128,9 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _EventsLoggerText = value;
-                var args = PropertyChanged;
-                if (args != null)
-                    args(this, new PropertyChangedEventArgs("EventsLoggerText"));
+                var handler = PropertyChanged;
+                if (handler != null)
+                    handler(this, new PropertyChangedEventArgs("EventsLoggerText"));
             }
         }
 
@@ -140,8 +140,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _ShowPropertiesPanel = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("ShowPropertiesPanel"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("ShowPropertiesPanel"));
             }
         }
         public double TagsExpanderHeight
@@ -150,8 +150,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _TagsExpanderHeight = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("TagsExpanderHeight"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("TagsExpanderHeight"));
             }
         }
         public string SavedFilePath
@@ -160,8 +160,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _SavedFilePath = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("SavedFilePath"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("SavedFilePath"));
             }
         }
         public string SavedFileName
@@ -170,8 +170,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _SavedFileName = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("SavedFileName"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("SavedFileName"));
             }
         }
 
@@ -182,8 +182,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _LowerMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("LowerMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("LowerMemMapAddress"));
             }
         }
         public int BitUpperMemMapAddress
@@ -192,8 +192,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _BitUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("BitUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("BitUpperMemMapAddress"));
             }
         }
         public int ByteUpperMemMapAddress
@@ -202,8 +202,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _ByteUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("ByteUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("ByteUpperMemMapAddress"));
             }
         }
         public int ShortUpperMemMapAddress
@@ -212,8 +212,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _ShortUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("ShortUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("ShortUpperMemMapAddress"));
             }
         }
         public int IntUpperMemMapAddress
@@ -222,8 +222,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _IntUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IntUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IntUpperMemMapAddress"));
             }
         }
         public int LongUpperMemMapAddress
@@ -232,8 +232,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _LongUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("LongUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("LongUpperMemMapAddress"));
             }
         }
         public int FloatUpperMemMapAddress
@@ -242,8 +242,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _FloatUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("FloatUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("FloatUpperMemMapAddress"));
             }
         }
         public int DoubleUpperMemMapAddress
@@ -252,8 +252,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _DoubleUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("DoubleUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("DoubleUpperMemMapAddress"));
             }
         }
         public int StringUpperMemMapAddress
@@ -262,8 +262,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _StringUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("StringUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("StringUpperMemMapAddress"));
             }
         }
         public int DateTimeUpperMemMapAddress
@@ -272,8 +272,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _DateTimeUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("DateTimeUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("DateTimeUpperMemMapAddress"));
             }
         }
         public int TimeSpanUpperMemMapAddress
@@ -282,8 +282,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _TimeSpanUpperMemMapAddress = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("TimeSpanUpperMemMapAddress"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("TimeSpanUpperMemMapAddress"));
             }
         }
 
@@ -296,10 +296,10 @@ namespace RG.ControlIO.CommonClasses
                 // Cycle time is in milliseconds, so 100 gives the main timer a 0.1 s interval. The
                 // timer exists only once the window has loaded.
                 if (_receiver.mainTimer != null) _receiver.mainTimer.Interval = TimeSpan.FromMilliseconds(MainCycleTime);
-                var args = PropertyChanged;
-                if (args != null)
+                var handler = PropertyChanged;
+                if (handler != null)
                 {
-                    args(this, new PropertyChangedEventArgs("MainCycleTime"));
+                    handler(this, new PropertyChangedEventArgs("MainCycleTime"));
                 }
                 // Raised on every assignment, including an unchanged value.
                 if (MainCycleTimeChanged != null) MainCycleTimeChanged(this, new EventArgs());
@@ -318,8 +318,8 @@ namespace RG.ControlIO.CommonClasses
                 _MainStatus = value;
                 // The play button is checked only for Running. Every other state unchecks it.
                 _receiver.BtPlay.IsChecked = _MainStatus == MainState.Running ? true : false;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("MainStatus"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("MainStatus"));
             }
         }
 
@@ -332,8 +332,8 @@ namespace RG.ControlIO.CommonClasses
                 _IsPaused = value;
                 // Keeps the pause button's checked state in step with the flag.
                 _receiver.BtPause.IsChecked = _IsPaused;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IsPaused"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IsPaused"));
             }
         }
         public bool IsDebugging
@@ -343,8 +343,8 @@ namespace RG.ControlIO.CommonClasses
             {
                 if (value == _IsDebugging) return;
                 _IsDebugging = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IsDebugging"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IsDebugging"));
             }
         }
 
@@ -360,8 +360,8 @@ namespace RG.ControlIO.CommonClasses
                 LabelSavedDiagramFileName = DiagramFileNameWithPath;
                 if (!this._IsDiagramCurrentlySaved)
                     LabelSavedDiagramFileName += "*";
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IsDiagramCurrentlySaved"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IsDiagramCurrentlySaved"));
             }
         }
         public string DiagramFileNameWithPath
@@ -386,8 +386,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 this._LabelSavedDiagramFileName = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("LabelSavedDiagramFileName"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("LabelSavedDiagramFileName"));
             }
         }
 
@@ -398,8 +398,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 this._IsSyncFactory = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IsSyncFactory"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IsSyncFactory"));
             }
         }
         public bool IsSyncTimers
@@ -408,8 +408,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _IsSyncTimers = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("IsSyncTimers"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("IsSyncTimers"));
             }
         }
 
@@ -425,8 +425,8 @@ namespace RG.ControlIO.CommonClasses
                 if (_ApplicationTitle != value)
                 {
                     _ApplicationTitle = value;
-                    var args = PropertyChanged;
-                    if (args != null) args(this, new PropertyChangedEventArgs("ApplicationTitle"));
+                    var handler = PropertyChanged;
+                    if (handler != null) handler(this, new PropertyChangedEventArgs("ApplicationTitle"));
                 }
             }
         }
@@ -465,8 +465,8 @@ namespace RG.ControlIO.CommonClasses
 
                     _receiver.TagsPallet.Items.Refresh();
                 }
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("TagsSearch"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("TagsSearch"));
             }
         }
         public string TagsSearchExpression
@@ -484,8 +484,8 @@ namespace RG.ControlIO.CommonClasses
                     else
                         TagsSearch = false;
                 }
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("TagsSearchExpression"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("TagsSearchExpression"));
             }
         }
 
@@ -559,8 +559,8 @@ namespace RG.ControlIO.CommonClasses
             set
             {
                 _MaxMemoryNameLength = value;
-                var args = PropertyChanged;
-                if (args != null) args(this, new PropertyChangedEventArgs("MaxMemoryNameLength"));
+                var handler = PropertyChanged;
+                if (handler != null) handler(this, new PropertyChangedEventArgs("MaxMemoryNameLength"));
             }
         }
 
@@ -623,8 +623,8 @@ namespace RG.ControlIO.CommonClasses
         protected void RaisePropertyChanged(string name)
         {
             // The handler is copied first so it cannot become null between the check and the call.
-            var args = PropertyChanged;
-            if (args != null) args(this, new PropertyChangedEventArgs(name));
+            var handler = PropertyChanged;
+            if (handler != null) handler(this, new PropertyChangedEventArgs(name));
         }
     }
 }

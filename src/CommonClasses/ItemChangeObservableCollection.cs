@@ -13,11 +13,11 @@ namespace RG.ControlIO.CommonClasses
         public ItemChangeObservableCollection()
         {
             // Subscribing to itself keeps item handlers in step with adds and removes.
-            this.CollectionChanged += FullObservableCollectionCollectionChanged;
+            this.CollectionChanged += ItemChangeObservableCollection_CollectionChanged;
         }
 
 
-        private void FullObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void ItemChangeObservableCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)            
                 foreach (INotifyPropertyChanged item in e.NewItems)
@@ -49,8 +49,7 @@ namespace RG.ControlIO.CommonClasses
         {
             // The old and new item are the same object; the Replace action only tells listeners to
             // refresh that index.
-            NotifyCollectionChangedEventArgs a = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender, sender, this.IndexOf((T)sender));
-            OnCollectionChanged(a); 
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender, sender, this.IndexOf((T)sender)));
         }
     }
 }

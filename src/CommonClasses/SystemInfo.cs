@@ -89,33 +89,33 @@ namespace RG.ControlIO.CommonClasses
 
         public static string CpuName()
         {
-            using (var localMachine =
+            using (var processorKey =
               Registry.LocalMachine.OpenSubKey(
                 "Hardware\\Description\\System\\CentralProcessor\\0",
                 RegistryKeyPermissionCheck.ReadSubTree))
             {
                 // Returns null when the key or the value is absent.
-                if (localMachine == null)
+                if (processorKey == null)
                     return null;
-                if (localMachine.GetValue("ProcessorNameString") == null)
+                if (processorKey.GetValue("ProcessorNameString") == null)
                     return null;
-                return localMachine.GetValue("ProcessorNameString").ToString();
+                return processorKey.GetValue("ProcessorNameString").ToString();
             }
         }
 
         public static int CpuFrequency()
         {
-            using (var localMachine =
+            using (var processorKey =
               Registry.LocalMachine.OpenSubKey(
                 "Hardware\\Description\\System\\CentralProcessor\\0",
                 RegistryKeyPermissionCheck.ReadSubTree))
             {
-                if (localMachine == null)
+                if (processorKey == null)
                     return 0;
-                if (localMachine.GetValue("~MHz") == null)
+                if (processorKey.GetValue("~MHz") == null)
                     return 0;
                 // The direct cast assumes the registry value is stored as a DWORD.
-                return (int) localMachine.GetValue("~MHz");
+                return (int) processorKey.GetValue("~MHz");
             }
         }
 

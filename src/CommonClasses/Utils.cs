@@ -246,7 +246,7 @@ namespace RG.ControlIO.CommonClasses
 
         public static void AddVersionAttribute(XElement element, string version)
         {
-            element.Add(new XAttribute("Version", "v1.0.0"));
+            element.Add(new XAttribute("Version", GlobalConstants.ProductVersion));
         }
 
         public static bool GetVersionAttribute(XElement element, ref string version)
@@ -318,9 +318,9 @@ namespace RG.ControlIO.CommonClasses
                 // The length difference doubles as the final result. When all shared parts are
                 // equal, the longer version wins by the number of extra parts: "v1.0.1" against
                 // "v1.0" gives 1.
-                int minLength = leftVersions.Length - rightVersions.Length;
+                int lengthDifference = leftVersions.Length - rightVersions.Length;
 
-                int lenMin = minLength > 0 ? rightVersions.Length : leftVersions.Length;
+                int lenMin = lengthDifference > 0 ? rightVersions.Length : leftVersions.Length;
                 for (int i = 0; i < lenMin; i++)
                 {
                     int leftVer = 0;
@@ -344,7 +344,7 @@ namespace RG.ControlIO.CommonClasses
                         return comp;
                     }
                 }
-                return minLength;
+                return lengthDifference;
             }
         }
 
@@ -422,7 +422,7 @@ namespace RG.ControlIO.CommonClasses
 
                 //need to disable the undo manager because when deleting /clearing the diagram
                 //goxam raises error when it tries to do transaction stuff
-                bool UndoIsEnabled = _receiver.myDiagram.Model.SkipsUndoManager;
+                bool skipsUndoManager = _receiver.myDiagram.Model.SkipsUndoManager;
                 _receiver.myDiagram.Model.SkipsUndoManager = true;
 
                 // The main timer is stopped while the sources are swapped. The cycle then never
@@ -434,7 +434,7 @@ namespace RG.ControlIO.CommonClasses
                 _receiver.myDiagram.CommitTransaction("Clear");
                 _receiver.mainTimer.Start();
 
-                _receiver.myDiagram.Model.SkipsUndoManager = UndoIsEnabled;
+                _receiver.myDiagram.Model.SkipsUndoManager = skipsUndoManager;
                 // After a clear the diagram takes the default file name in the save directory.
                 // SavedFilePath is set to null, so the next save always opens the dialog.
                 _receiver.globalBindingProperties.DiagramFileNameWithPath = _receiver.saveDirectoryPath + "\\" + _receiver.defaultSaveFileName;
@@ -491,17 +491,17 @@ namespace RG.ControlIO.CommonClasses
             // from the Version attribute. A root that starts with "ControlIO" carries the version
             // in the rest of its name. Any other root is rejected before the diagram is touched.
             string rootElementName = rootElement.Name.LocalName, version = string.Empty;
-            const string currentVersion = @"ControlIO";
+            const string mainTagName = @"ControlIO";
 
-            if (rootElementName == currentVersion)
+            if (rootElementName == mainTagName)
             {
                 GetVersionAttribute(rootElement, ref version);
             }
-            else if (rootElementName.StartsWith(currentVersion))
+            else if (rootElementName.StartsWith(mainTagName))
             {
                 //in Version less than 1.0.0 there's no version attribute and version was stored
                 //in the root element
-                version = rootElementName.Substring(currentVersion.Length);
+                version = rootElementName.Substring(mainTagName.Length);
             }
             else
             {
@@ -656,20 +656,20 @@ namespace RG.ControlIO.CommonClasses
 
         private static bool LinkValidation(Node fromNode, FrameworkElement fromPort, Node toNode, FrameworkElement toPort)
         {
-            string fromDataNodeType = fromNode.GetPortName(fromPort),
-                   toDataNodeType = toNode.GetPortName(toPort),
+            string fromPortId = fromNode.GetPortName(fromPort),
+                   toPortId = toNode.GetPortName(toPort),
                    fromLinkType = null,
                    toLinkType = null;
 
-            if (fromDataNodeType == null || toDataNodeType == null)
+            if (fromPortId == null || toPortId == null)
             {
                 return false;
             }
 
             // Port names must hold at least two '-' separated fields. The second field is the link
             // type, and ports connect only when those types are equal.
-            string[] fromTypeSplitted = fromDataNodeType.Split('-');
-            string[] toTypeSplitted = toDataNodeType.Split('-');
+            string[] fromTypeSplitted = fromPortId.Split('-');
+            string[] toTypeSplitted = toPortId.Split('-');
 
             if (fromTypeSplitted.Length < 2 || toTypeSplitted.Length < 2)
             {
@@ -852,7 +852,7 @@ namespace RG.ControlIO.CommonClasses
         private static XElement SaveToXML(ControlIO _receiver)
         {
             XElement eltReturn = new XElement(GlobalVariables.xmlMainTagName);
-            Utils.AddVersionAttribute(eltReturn, "v1.0.0");
+            Utils.AddVersionAttribute(eltReturn, GlobalConstants.ProductVersion);
 
             XElement eltProperties = new XElement("Properties");
             Utils.AddSyncResetAttribute(eltProperties, _receiver.globalBindingProperties.IsSyncFactory);
