@@ -19,11 +19,11 @@ namespace RG.ControlIO.Commands
             return true;
         }
         public event EventHandler CanExecuteChanged;
-        public void Execute(object sender)
+        public void Execute(object parameter)
         {
             // Only a null parameter zooms in; any other parameter does nothing. The diagram's own
             // command gets the main window as its parameter.
-            if (sender == null)
+            if (parameter == null)
             {
                 ControlIO.Instance.myDiagram.CommandHandler.IncreaseZoomCommand.Execute(ControlIO.Instance);
             }

@@ -31,10 +31,10 @@ namespace RG.ControlIO.Commands
         public void Execute(object parameter)
         {
             var messageBoxResult = MessageBoxResult.None;
-            var undoMgr = _receiver.myDiagram.Model as GraphLinksModel<GraphLinksModelNodeData<string>, string, string, BaseLinkData>;
+            var model = _receiver.myDiagram.Model as GraphLinksModel<GraphLinksModelNodeData<string>, string, string, BaseLinkData>;
             // Stops silently unless the model is this exact GraphLinksModel type, even when
             // changes are unsaved.
-            if (undoMgr == null) return;
+            if (model == null) return;
             if (_receiver.globalBindingProperties.IsDiagramCurrentlySaved == false)
             {
                 messageBoxResult = CustomMessageBox.ShowYesNoCancel(

@@ -24,10 +24,10 @@ namespace RG.ControlIO.UserControls
             // get link distance and add
             double end = base.GetEndSegmentLength (node, port, spot, from);
 
-            InternalBaseCustomNode nodeFrom = node.Data as InternalBaseCustomNode;
+            InternalBaseCustomNode customNode = node.Data as InternalBaseCustomNode;
             BaseLinkData linkData = Link.Data as BaseLinkData;
 
-            if (nodeFrom == null || linkData == null)
+            if (customNode == null || linkData == null)
             {
                 return end;
             }
@@ -35,7 +35,7 @@ namespace RG.ControlIO.UserControls
             // The position counts linked sockets only. For example, with linked sockets 1, 3 and
             // 4, a link on socket 3 gets index 1 of 3. If nothing matches, the index stays 0.
             int internalIndex = from ? linkData.indexFrom : linkData.indexTo;
-            ItemChangeObservableCollection<InternalSocket> socketsCollection = from ? nodeFrom.OutputPorts : nodeFrom.InputPorts;
+            ItemChangeObservableCollection<InternalSocket> socketsCollection = from ? customNode.OutputPorts : customNode.InputPorts;
             
             int index = 0;
 

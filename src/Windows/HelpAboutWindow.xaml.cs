@@ -46,7 +46,7 @@ namespace RG.ControlIO.Windows
 
             // The binding already exists at this point, so the PropertyChanged raised by the
             // setter is what updates the version text.
-            VersionHelpWindow = "v1.0.0";
+            VersionHelpWindow = CommonClasses.GlobalConstants.ProductVersion;
         }
 
         private void HelpAboutWindow_MouseDown(object sender, MouseButtonEventArgs e)
